@@ -205,6 +205,8 @@ internal partial class Module {
 	public static extern byte CanUserWritePwrScheme();
 	[DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
 	public static extern unsafe byte WriteGlobalPwrPolicy(_GLOBAL_POWER_POLICY* p0);
+	[DllImport("powrprof.dll", CallingConvention=CallingConvention.StdCall)]
+	public static extern byte EnumPwrSchemes(PWRSCHEMESENUMPROC p0, IntPtr p1);
 	[DllImport("msvcrt.dll", CallingConvention=CallingConvention.Cdecl)]
 	public static extern unsafe void* malloc(uint p0);
 	[DllImport("KERNEL32.DLL", CallingConvention=CallingConvention.StdCall)]
@@ -2419,5 +2421,463 @@ internal partial class Module {
 	public static unsafe int SchemeSinkSetStatus(SchemeSink* e, int lFlags, int hResult, ushort* strParam, IWbemClassObject* pObjParam)
 	{
 		return 0;
+	}
+	public static unsafe CSetupDI* ra;
+	public static unsafe CRegEdit* qw;
+	public static unsafe WMI* rg;
+	public static unsafe Battery* rb;
+	public static unsafe PwrScheme* qr;
+	public static unsafe VGA* qq;
+	public static bool ry;
+	public static int rz;
+	public static unsafe sbyte* CurPolInUse_sName;
+	public static unsafe sbyte* CurPolInUse_sDesc;
+	// Setup classes of the type 1 device nodes; +8 of the node indexes this list.
+	public static readonly string[] SetupClassNames = { "Net", "PCMCIA", "1394", "CDROM" };
+	public static unsafe int aeb(ePower_DM* e)
+	{
+		_SYSTEM_POWER_STATUS status;
+		int result = GetSystemPowerStatus(&status);
+		if (result != 0)
+		{
+			// ACLineStatus: 0 off line, 1 on line, 255 unknown. +0 tells that an AC line is
+			// reported at all.
+			*(int*)((byte*)e + 36) = status.ACLineStatus == 1 ? 1 : 0;
+			*(int*)e = status.ACLineStatus != 255 ? 1 : 0;
+		}
+		return result;
+	}
+	public static unsafe int adk(ePower_DM* e)
+	{
+		_SYSTEM_POWER_STATUS status;
+		if (GetSystemPowerStatus(&status) == 0)
+		{
+			return 0;
+		}
+		// BatteryFlag 128 means no system battery. Unknown times read as -1.
+		*(int*)((byte*)e + 116) = (status.BatteryFlag & 128) == 0 ? 1 : 0;
+		*(int*)((byte*)e + 100) = status.BatteryLifePercent;
+		*(int*)((byte*)e + 104) = (int)status.BatteryLifeTime;
+		*(int*)((byte*)e + 96) = (int)status.BatteryFullLifeTime;
+		if (*(int*)rb != 0)
+		{
+			// The capacities of the first battery: its device path, then the battery tag, then
+			// BatteryInformation (designed capacity at +12, full-charged capacity at +16).
+			Guid battery = new Guid("72631e54-78a4-11d0-bcf7-00aa00b7b32a");
+			void* hDevInfo = SetupDiGetClassDevsA((_GUID*)&battery, null, null, 0x12);
+			_SP_DEVICE_INTERFACE_DATA interfaceData;
+			uint size = 0;
+			*(uint*)&interfaceData = 32;
+			if (SetupDiEnumDeviceInterfaces(hDevInfo, null, (_GUID*)&battery, 0, &interfaceData) != 0)
+			{
+				SetupDiGetDeviceInterfaceDetailA(hDevInfo, &interfaceData, null, 0, &size, null);
+				byte* detail = stackalloc byte[(int)size + 8];
+				*(uint*)detail = 8;
+				if (SetupDiGetDeviceInterfaceDetailA(hDevInfo, &interfaceData, (_SP_DEVICE_INTERFACE_DETAIL_DATA_A*)detail, size, &size, null) != 0)
+				{
+					void* hBattery = BatteryOpenDevice(rb, (sbyte*)detail + 4);
+					if (hBattery != (void*)-1)
+					{
+						uint wait = 0;
+						uint returned;
+						uint* query = stackalloc uint[3] { 0, 0, 0 };
+						byte* info = stackalloc byte[36];
+						if (DeviceIoControl(hBattery, 0x294040, &wait, 4, query, 4, &returned, null) != 0
+							&& DeviceIoControl(hBattery, 0x294044, query, 12, info, 36, &returned, null) != 0)
+						{
+							*(int*)((byte*)rb + 12) = *(int*)(info + 12);
+							*(int*)((byte*)rb + 16) = *(int*)(info + 16);
+						}
+						CloseHandle(hBattery);
+					}
+				}
+			}
+			SetupDiDestroyDeviceInfoList(hDevInfo);
+		}
+		*(int*)((byte*)e + 108) = *(int*)((byte*)rb + 12);
+		*(int*)((byte*)e + 112) = *(int*)((byte*)rb + 16);
+		return 1;
+	}
+	public static unsafe uint zq(Battery* e)
+	{
+		// The batteries are the device interfaces of the battery class (DIGCF_PRESENT |
+		// DIGCF_DEVICEINTERFACE).
+		Guid battery = new Guid("72631e54-78a4-11d0-bcf7-00aa00b7b32a");
+		void* hDevInfo = SetupDiGetClassDevsA((_GUID*)&battery, null, null, 0x12);
+		_SP_DEVICE_INTERFACE_DATA interfaceData;
+		uint count = 0;
+		*(uint*)&interfaceData = 32;
+		while (SetupDiEnumDeviceInterfaces(hDevInfo, null, (_GUID*)&battery, count, &interfaceData) != 0)
+		{
+			count++;
+		}
+		SetupDiDestroyDeviceInfoList(hDevInfo);
+		return count;
+	}
+	public static unsafe int aes(ePower_DM* e)
+	{
+		// Wireless, Bluetooth, LAN, Cardbus, Firewire and ODD go to +120 on, each 1 on, 0 off and
+		// -1 absent. The LCD level goes to +20.
+		ushort* objects = stackalloc ushort[6] { 60, 70, 61, 62, 63, 67 };
+		for (int i = 0; i < 6; i++)
+		{
+			int bEnabled;
+			if (GetDeviceEnabled(e, adx(e, objects[i]), &bEnabled, -1, 0) == 0)
+			{
+				bEnabled = -1;
+			}
+			*(int*)((byte*)e + 120 + i * 4) = bEnabled;
+		}
+		uint level;
+		*(int*)((byte*)e + 20) = GetDeviceValue(e, adx(e, 82), &level, -1, 0) != 0 ? (int)level : -1;
+		return 1;
+	}
+	public static unsafe DEVICE_NODE* adx(ePower_DM* e, ushort EpmObject)
+	{
+		// The device table: 8 nodes of 16 bytes after the 16 scheme records, at +8592.
+		for (int i = 0; i < 8; i++)
+		{
+			DEVICE_NODE* pDeviceNode = (DEVICE_NODE*)((byte*)e + 8592 + i * 16);
+			if (*(ushort*)pDeviceNode == EpmObject)
+			{
+				return pDeviceNode;
+			}
+		}
+		return null;
+	}
+	public static unsafe void* SetupDIGetClassDevs(DEVICE_NODE* pDeviceNode)
+	{
+		// The present devices of the node's setup class, or INVALID_HANDLE_VALUE.
+		_GUID guid;
+		uint required;
+		byte[] name = System.Text.Encoding.ASCII.GetBytes(SetupClassNames[*(int*)((byte*)pDeviceNode + 8)] + "\0");
+		fixed (byte* className = name)
+		{
+			if (SetupDiClassGuidsFromNameA((sbyte*)className, &guid, 1, &required) == 0)
+			{
+				return (void*)-1;
+			}
+		}
+		return SetupDiGetClassDevsA(&guid, null, null, 2);
+	}
+	public static unsafe int akx(CSetupDI* e, DEVICE_NODE* pDeviceNode, int* bEnabled)
+	{
+		// Enabled when every device of the class is started. No device returns 0.
+		void* hDevInfo = SetupDIGetClassDevs(pDeviceNode);
+		if (hDevInfo == (void*)-1)
+		{
+			return 0;
+		}
+		_SP_DEVINFO_DATA devInfo;
+		uint i, status, problem;
+		*(uint*)&devInfo = 32;
+		*bEnabled = 1;
+		for (i = 0; SetupDiEnumDeviceInfo(hDevInfo, i, &devInfo) != 0; i++)
+		{
+			// DevInst is at +20. DN_STARTED is 0x8.
+			if (CM_Get_DevNode_Status(&status, &problem, *(uint*)((byte*)&devInfo + 20), 0) != 0 || (status & 8) == 0)
+			{
+				*bEnabled = 0;
+			}
+		}
+		SetupDiDestroyDeviceInfoList(hDevInfo);
+		return i != 0 ? 1 : 0;
+	}
+	public static unsafe int aky(CSetupDI* e, DEVICE_NODE* pDeviceNode, int bEnabled)
+	{
+		void* hDevInfo = SetupDIGetClassDevs(pDeviceNode);
+		if (hDevInfo == (void*)-1)
+		{
+			return 0;
+		}
+		_SP_DEVINFO_DATA devInfo;
+		*(uint*)&devInfo = 32;
+		// SP_PROPCHANGE_PARAMS: the header (size 8, DIF_PROPERTYCHANGE), DICS_ENABLE 1 or
+		// DICS_DISABLE 2, DICS_FLAG_GLOBAL, profile 0.
+		uint* param = stackalloc uint[5] { 8, 0x12, bEnabled != 0 ? 1u : 2u, 1, 0 };
+		int result = 0;
+		for (uint i = 0; SetupDiEnumDeviceInfo(hDevInfo, i, &devInfo) != 0; i++)
+		{
+			if (SetupDiSetClassInstallParamsA(hDevInfo, &devInfo, (_SP_CLASSINSTALL_HEADER*)param, 20) != 0
+				&& SetupDiCallClassInstaller(0x12, hDevInfo, &devInfo) != 0)
+			{
+				result = 1;
+			}
+		}
+		SetupDiDestroyDeviceInfoList(hDevInfo);
+		return result;
+	}
+	public static unsafe WMI* amx(WMI* e)
+	{
+		// +0 the IWbemLocator, +8 the IWbemServices of ROOT\WMI (null when there is none).
+		*(void**)e = null;
+		*(void**)((byte*)e + 8) = null;
+		CoInitializeEx(null, 0);
+		Guid clsid = new Guid("4590f811-1d3a-11d0-891f-00aa004b2e24");
+		Guid iid = new Guid("dc12a687-737f-11cf-884d-00aa004b2e24");
+		void* pLocator;
+		if (CoCreateInstance((_GUID*)&clsid, null, 1, (_GUID*)&iid, &pLocator) < 0)
+		{
+			return (e);
+		}
+		*(void**)e = pLocator;
+		void* pServices;
+		int hr;
+		fixed (char* ns = "ROOT\\WMI")
+		{
+			ushort* bstr = SysAllocString((ushort*)ns);
+			// IWbemLocator::ConnectServer is slot 3.
+			hr = ((delegate* unmanaged[Stdcall]<void*, ushort*, ushort*, ushort*, ushort*, int, ushort*, void*, void**, int>)(*(void***)pLocator)[3])(pLocator, bstr, null, null, null, 0, null, null, &pServices);
+			SysFreeString(bstr);
+		}
+		if (hr >= 0)
+		{
+			// RPC_C_AUTHN_WINNT, RPC_C_AUTHZ_NONE, RPC_C_AUTHN_LEVEL_CALL, RPC_C_IMP_LEVEL_IMPERSONATE.
+			CoSetProxyBlanket((IUnknown*)pServices, 10, 0, null, 3, 3, null, 0);
+			*(void**)((byte*)e + 8) = pServices;
+		}
+		return (e);
+	}
+	public static unsafe IWbemClassObject* WmiGetDevice(WMI* e, int DeviceId)
+	{
+		// The firmware object EPM_Device.Id=<id> (IWbemServices::GetObject, slot 6), or null.
+		void* pServices = *(void**)((byte*)e + 8);
+		void* pObject = null;
+		if (pServices == null)
+		{
+			return null;
+		}
+		fixed (char* path = "EPM_Device.Id=" + DeviceId)
+		{
+			ushort* bstr = SysAllocString((ushort*)path);
+			int hr = ((delegate* unmanaged[Stdcall]<void*, ushort*, int, void*, void**, void**, int>)(*(void***)pServices)[6])(pServices, bstr, 0, null, &pObject, null);
+			SysFreeString(bstr);
+			return hr < 0 ? null : (IWbemClassObject*)pObject;
+		}
+	}
+	[return: MarshalAs(UnmanagedType.U1)]
+	public static unsafe bool WmiGet(WMI* e, int DeviceId, string Property, int* pValue)
+	{
+		IWbemClassObject* pObject = WmiGetDevice(e, DeviceId);
+		if (pObject == null)
+		{
+			return false;
+		}
+		tagVARIANT value;
+		int hr;
+		VariantInit(&value);
+		fixed (char* name = Property)
+		{
+			// IWbemClassObject::Get is slot 4. The VT_I4 value is at +8.
+			hr = ((delegate* unmanaged[Stdcall]<void*, char*, int, tagVARIANT*, int*, int*, int>)(*(void***)pObject)[4])(pObject, name, 0, &value, null, null);
+		}
+		if (hr >= 0)
+		{
+			*pValue = *(int*)((byte*)&value + 8);
+		}
+		VariantClear(&value);
+		((delegate* unmanaged[Stdcall]<void*, uint>)(*(void***)pObject)[2])(pObject);
+		return hr >= 0;
+	}
+	[return: MarshalAs(UnmanagedType.U1)]
+	public static unsafe bool WmiPut(WMI* e, int DeviceId, string Property, int Value)
+	{
+		IWbemClassObject* pObject = WmiGetDevice(e, DeviceId);
+		if (pObject == null)
+		{
+			return false;
+		}
+		void* pServices = *(void**)((byte*)e + 8);
+		tagVARIANT value;
+		int hr;
+		VariantInit(&value);
+		*(short*)&value = 3;
+		*(int*)((byte*)&value + 8) = Value;
+		fixed (char* name = Property)
+		{
+			// IWbemClassObject::Put is slot 5, then IWbemServices::PutInstance (slot 14) stores it.
+			hr = ((delegate* unmanaged[Stdcall]<void*, char*, int, tagVARIANT*, int, int>)(*(void***)pObject)[5])(pObject, name, 0, &value, 0);
+		}
+		if (hr >= 0)
+		{
+			hr = ((delegate* unmanaged[Stdcall]<void*, void*, int, void*, void**, int>)(*(void***)pServices)[14])(pServices, pObject, 0, null, null);
+		}
+		((delegate* unmanaged[Stdcall]<void*, uint>)(*(void***)pObject)[2])(pObject);
+		return hr >= 0;
+	}
+	[return: MarshalAs(UnmanagedType.U1)]
+	public static unsafe bool ang(WMI* e, int DeviceId, int* bEnabled)
+	{
+		return WmiGet(e, DeviceId, "Enabled", bEnabled);
+	}
+	[return: MarshalAs(UnmanagedType.U1)]
+	public static unsafe bool anh(WMI* e, int DeviceId, int bEnabled)
+	{
+		return WmiPut(e, DeviceId, "Enabled", bEnabled);
+	}
+	[return: MarshalAs(UnmanagedType.U1)]
+	public static unsafe bool ani(WMI* e, int DeviceId, uint* pValue)
+	{
+		return WmiGet(e, DeviceId, "Value", (int*)pValue);
+	}
+	[return: MarshalAs(UnmanagedType.U1)]
+	public static unsafe bool anj(WMI* e, int DeviceId, uint Value)
+	{
+		return WmiPut(e, DeviceId, "Value", (int)Value);
+	}
+	[return: MarshalAs(UnmanagedType.U1)]
+	public static unsafe bool anw(WMI* e, int Throttle)
+	{
+		// The CPU throttle is the value of firmware device 90.
+		return WmiPut(e, 90, "Value", Throttle);
+	}
+	public static unsafe int adu(ePower_DM* e, uint* pValue)
+	{
+		// The inverse of SetCpuSpeedLevel's table: throttle 3, 4, 6 and 0 are levels 1 to 4.
+		uint throttle;
+		if (!ani(rg, 90, &throttle))
+		{
+			return 0;
+		}
+		switch (throttle)
+		{
+		case 3:
+			*pValue = 1;
+			return 1;
+		case 4:
+			*pValue = 2;
+			return 1;
+		case 6:
+			*pValue = 3;
+			return 1;
+		case 0:
+			*pValue = 4;
+			return 1;
+		}
+		return 0;
+	}
+	public static unsafe PwrScheme* ahq(PwrScheme* e)
+	{
+		for (int i = 0; i < 500; i++)
+		{
+			*((byte*)e + i) = 0;
+		}
+		PwrSchemeRead(e, (int)ahv(e));
+		return (e);
+	}
+	public static unsafe uint ahv(PwrScheme* e)
+	{
+		uint index = 0;
+		GetActivePwrScheme(&index);
+		return index;
+	}
+	[return: MarshalAs(UnmanagedType.U1)]
+	public static unsafe bool PwrSchemeWriteGlobal(PwrScheme* e)
+	{
+		return WriteGlobalPwrPolicy((_GLOBAL_POWER_POLICY*)((byte*)e + 308)) != 0;
+	}
+	public static unsafe VGA* ale(VGA* e)
+	{
+		// The current display mode is kept at +0 (a DEVMODEA); +156 is set when it was read.
+		*(ushort*)((byte*)e + 36) = 156;
+		*(int*)((byte*)e + 156) = EnumDisplaySettingsA(null, 0xFFFFFFFF, (_devicemodeA*)e);
+		return (e);
+	}
+	public static unsafe int ali(VGA* e, int Level)
+	{
+		if (*(int*)((byte*)e + 156) == 0)
+		{
+			return 0;
+		}
+		if (Level != 1)
+		{
+			return ChangeDisplaySettingsA((_devicemodeA*)e, 0) == 0 ? 1 : 0;
+		}
+		// Level 1: the lowest refresh rate (+120) of the kept size and depth (+104 to +112).
+		byte* mode = stackalloc byte[156];
+		byte* lowest = stackalloc byte[156];
+		uint lowestRate = uint.MaxValue;
+		*(ushort*)(mode + 36) = 156;
+		for (uint i = 0; EnumDisplaySettingsA(null, i, (_devicemodeA*)mode) != 0; i++)
+		{
+			if (memcmp(mode + 104, (byte*)e + 104, 12) == 0 && *(uint*)(mode + 120) < lowestRate)
+			{
+				lowestRate = *(uint*)(mode + 120);
+				memmove(lowest, mode, 156);
+			}
+		}
+		if (lowestRate == uint.MaxValue)
+		{
+			return 0;
+		}
+		return ChangeDisplaySettingsA((_devicemodeA*)lowest, 0) == 0 ? 1 : 0;
+	}
+	public static unsafe int adg(ePower_DM* e, int Mode)
+	{
+		// Mode 2 saves power with the lowest refresh rate; 1 goes back to the normal mode.
+		return ali(qq, Mode == 2 ? 1 : 4);
+	}
+	public static unsafe int adc(ePower_DM* e, int SchemeIndex)
+	{
+		// Every device setting of the scheme for the present source; unset ones are skipped.
+		int bOnAC = *(int*)((byte*)e + 36);
+		for (int i = 0; i < 8; i++)
+		{
+			DEVICE_NODE* pDeviceNode = (DEVICE_NODE*)((byte*)e + 8592 + i * 16);
+			uint value;
+			if (adr(e, pDeviceNode, &value, SchemeIndex, bOnAC) != 0)
+			{
+				SetObject(e, *(ushort*)pDeviceNode, value);
+			}
+		}
+		return 1;
+	}
+	public static unsafe int adh(ePower_DM* e, int SchemeIndex)
+	{
+		// The Windows scheme is written under the record's name (+0) and description (+128).
+		byte* record = (byte*)e + 144 + SchemeIndex * 528;
+		CurPolInUse_sName = (sbyte*)record;
+		CurPolInUse_sDesc = (sbyte*)(record + 128);
+		PwrSchemeRead(qr, SchemeIndex);
+		return PwrSchemeApply(qr, true) ? 1 : 0;
+	}
+	public static unsafe int* SchemeSetting(ePower_DM* e, DEVICE_NODE* pDeviceNode, int SchemeIndex, int bOnAC)
+	{
+		// A record keeps 8 bytes a device node from +384: AC, then DC. -1 means unset.
+		int node = (int)((byte*)pDeviceNode - ((byte*)e + 8592)) / 16;
+		return (int*)((byte*)e + 144 + SchemeIndex * 528 + 384 + node * 8 + (bOnAC != 0 ? 0 : 4));
+	}
+	public static unsafe int adn(ePower_DM* e, DEVICE_NODE* pDeviceNode, int* bEnabled, int SchemeIndex, int bOnAC)
+	{
+		int setting = *SchemeSetting(e, pDeviceNode, SchemeIndex, bOnAC);
+		if (setting == -1)
+		{
+			return 0;
+		}
+		*bEnabled = setting;
+		return 1;
+	}
+	public static unsafe int ado(ePower_DM* e, DEVICE_NODE* pDeviceNode, int bEnabled, int SchemeIndex, int bOnAC)
+	{
+		*SchemeSetting(e, pDeviceNode, SchemeIndex, bOnAC) = bEnabled;
+		return 1;
+	}
+	public static unsafe int adr(ePower_DM* e, DEVICE_NODE* pDeviceNode, uint* pValue, int SchemeIndex, int bOnAC)
+	{
+		return adn(e, pDeviceNode, (int*)pValue, SchemeIndex, bOnAC);
+	}
+	public static unsafe int ads(ePower_DM* e, DEVICE_NODE* pDeviceNode, uint Value, int SchemeIndex, int bOnAC)
+	{
+		return ado(e, pDeviceNode, (int)Value, SchemeIndex, bOnAC);
+	}
+	public static unsafe int aej(ePower_DM* e, int SchemeIndex, uint ObjectValue)
+	{
+		// Object 111 is kept only for a listed scheme (+4 counts them).
+		return SchemeIndex >= 0 && SchemeIndex < *(int*)((byte*)e + 4) ? 1 : 0;
+	}
+	public static unsafe int aep(ePower_DM* e, uint Msg, uint wParam, int lParam)
+	{
+		// Tells the other programs, HWND_BROADCAST.
+		return PostMessageA((HWND__*)0xFFFF, Msg, wParam, lParam);
 	}
 }

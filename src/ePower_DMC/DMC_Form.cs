@@ -4,6 +4,8 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Threading;
 using System.Resources;
+using System.Diagnostics;
+using System.IO;
 
 
 namespace ePower_DMC
@@ -53,15 +55,46 @@ namespace ePower_DMC
         
         private System.ComponentModel.IContainer components;
 
+        public DMC_Form()
+        {
+            InitializeComponent();
+            pRM = new ResourceManager(typeof(DMC_Form));
+            Update_Control_Language();
+            Init_IconList();
+            pDM = DM_Native.create_dm();
+            OnPowerChange();
+            timer_TrapApp.Start();
+        }
+
+        [STAThread]
+        static void Main()
+        {
+            Application.Run(new DMC_Form());
+        }
+
+        protected override void
+        WndProc( ref Message m )
+        {
+            // WM_POWERBROADCAST with PBT_APMPOWERSTATUSCHANGE: show the new state now and poll the
+            // battery three more times.
+            if( m.Msg == 0x218 && (int)m.WParam == 0xA )
+            {
+                OnPowerChange();
+                Batt_Polling_Timer_ACDC.Start();
+            }
+            base.WndProc( ref m );
+        }
+
         protected override void
         Dispose( bool disposing )
         {
-            // Only the components container is disposed here. That covers the image list and the
-            // three timers, which were created with it.
+            // The components container covers the image list and the three timers, which were
+            // created with it. The tray icon was not, so it is disposed on its own.
             if( disposing )
             {
                 if( components != null )
                     components.Dispose();
+                notifyIconEx_TrayIcon.Dispose();
             }
             base.Dispose( disposing );
         }
@@ -644,6 +677,134 @@ namespace ePower_DMC
             return (int)0;
         }        
 
+
+        private void
+        RmMsTrayIcon()
+        {
+            // Windows' own battery meter would stand beside this icon: clear its flag in the
+            // global power policy.
+            PwrScheme* pScheme = DM_Native.pPowerSchemeCfg;
+
+            if( Module.PwrSchemeReadGlobal( pScheme ) && Module.PwrSchemeIsBatteryMeterShown( pScheme ) )
+            {
+                Module.PwrSchemeSetBatteryMeterShown( pScheme, 0 );
+                Module.PwrSchemeWriteGlobal( pScheme );
+            }
+        }
+
+        private void
+        Update_Device_Menu()
+        {
+            MenuItem[] Devices = { menuItem_Wireless, menuItem_Bluetooth, menuItem_LAN,
+                                   menuItem_Cardbus, menuItem_Firewire, menuItem_ODD };
+            int i;
+            int LCD_Range;
+
+            Reset_Device_Menu();
+            DM_Native.update_devices_info(pDM);
+            DM_Native.update_cpuspeed_info(pDM);
+
+            // -1 is an absent device, 1 an enabled one.
+            for(i=0;i<Devices.Length;i++)
+            {
+                Devices[i].Visible = pDM->nDevice[i] != -1;
+                Devices[i].Checked = pDM->nDevice[i] == 1;
+            }
+
+            // CPU levels 4 (Max) to 1 (Low) are the items 0 to 3.
+            if( pDM->nCpuSpeed >= 1 && pDM->nCpuSpeed <= 4 )
+            {
+                this.menuItem_CpuSpeed.MenuItems[4 - pDM->nCpuSpeed].Checked = true;
+            }
+
+            // The brightness item whose level, as menuItem_BRIGHTNESS_GROUP_Click computes it,
+            // is the current one: item i is (100 - 20*i)% of the range.
+            LCD_Range = pDM->nLCD_Max - pDM->nLCD_Min;
+            for(i=0;i<this.menuItem_Brightness.MenuItems.Count;i++)
+            {
+                if( LCD_Range*(5-i)*2/10 + pDM->nLCD_Min == pDM->nLCD_Level )
+                {
+                    this.menuItem_Brightness.MenuItems[i].Checked = true;
+                    break;
+                }
+            }
+        }
+
+        private void
+        Update_PowerScheme_Menu()
+        {
+            int i;
+            MenuItem mi;
+
+            // The scheme items stand before the separator and are listed anew each time.
+            while( this.contextMenu_PowerScheme.MenuItems[0] != this.menuItem_PowerScheme_Seperator )
+            {
+                this.contextMenu_PowerScheme.MenuItems.RemoveAt(0);
+            }
+            for(i=0;i<pDM->nNumOfScheme;i++)
+            {
+                mi = new MenuItem(new string((sbyte*)pDM->Schemes + i*ePower_DM.RecordSize + ePower_DM.Name),
+                                  new System.EventHandler(this.menuItem_POWERSCHEME_GROUP_Click));
+                mi.RadioCheck = true;
+                mi.Checked = i == pDM->nCurScheme;
+                this.contextMenu_PowerScheme.MenuItems.Add(i, mi);
+            }
+        }
+
+        private void
+        notifyIconEx_TrayIcon_DoubleClick(object sender, System.EventArgs e)
+        {
+            // The management program stands beside this one. Without it the click does nothing.
+            ProcessStartInfo Info = new ProcessStartInfo(Path.Combine(
+                Path.GetDirectoryName(typeof(DMC_Form).Assembly.Location), "ePM_UI.exe"));
+            Info.UseShellExecute = false;
+            try
+            {
+                Process.Start(Info);
+            }
+            catch( Win32Exception )
+            {
+            }
+        }
+
+        private void
+        timer_TrapApp_Tick(object sender, System.EventArgs e)
+        {
+            int[] Rect = new int[4];
+            Rectangle Bounds = Screen.PrimaryScreen.Bounds;
+            IntPtr hWnd = DM_Native.GetForegroundWindow();
+            int nTimer;
+
+            // A foreground window whose rectangle covers the whole screen is a full-screen one.
+            bFullScreen = hWnd != IntPtr.Zero && DM_Native.GetWindowRect(hWnd, Rect) != 0
+                          && Rect[0] <= Bounds.Left && Rect[1] <= Bounds.Top
+                          && Rect[2] >= Bounds.Right && Rect[3] >= Bounds.Bottom;
+            if( bFullScreen )
+            {
+                if( !bTrapDone )
+                {
+                    bTrapDone = true;
+                    nTimer = GetAwayModeTimer();
+                    if( nTimer > 0 )
+                    {
+                        EnhanceTimer.Interval = nTimer;
+                        EnhanceTimer.Start();
+                    }
+                }
+            }
+            else if( bTrapDone )
+            {
+                EnhanceTimer.Stop();
+                bTrapDone = false;
+            }
+        }
+
+        private void
+        EnhanceTimer_Tick(object sender, System.EventArgs e)
+        {
+            // ES_SYSTEM_REQUIRED resets the idle timer, so standby does not come.
+            DM_Native.SetThreadExecutionState(1);
+        }
 
         private void Batt_Polling_Timer_ACDC_Tick(object sender, System.EventArgs e)
         {

@@ -1,0 +1,118 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using ePower_DMC;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Runs DMC_Form on its own UI thread against a fresh folder of the Windows stand-in's state.
+class Host : IDisposable
+{
+    public readonly string Dir = Path.Combine(Path.GetTempPath(), "epm-test-" + Guid.NewGuid().ToString("N"));
+    public DMC_Form Form;
+    public Thread UiThread;
+
+    static Host()
+    {
+        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "epm-test-registry-" + Process.GetCurrentProcess().Id));
+    }
+
+    public Host()
+    {
+        Directory.CreateDirectory(Dir);
+        Environment.SetEnvironmentVariable("EPM_HOST_DIR", Dir);
+        Registry.CurrentUser.DeleteSubKeyTree("Software\\ePower_DMC", false);
+    }
+
+    public void Write(string file, string text)
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(Dir, file)));
+        File.WriteAllText(Path.Combine(Dir, file), text);
+    }
+
+    public string Read(string file)
+    {
+        string path = Path.Combine(Dir, file);
+        return File.Exists(path) ? File.ReadAllText(path) : "";
+    }
+
+    public void Setting(string subKey, string name, int value)
+    {
+        using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\ePower_DMC" + subKey))
+            key.SetValue(name, value);
+    }
+
+    public void Start()
+    {
+        ManualResetEvent loaded = new ManualResetEvent(false);
+        Exception failure = null;
+        UiThread = new Thread(() =>
+        {
+            try
+            {
+                Form = new DMC_Form();
+                Form.Load += (s, e) => loaded.Set();
+                Application.Run(Form);
+            }
+            catch (Exception e)
+            {
+                failure = e;
+                loaded.Set();
+            }
+        });
+        UiThread.SetApartmentState(ApartmentState.STA);
+        UiThread.Start();
+        Assert.True(loaded.WaitOne(30000), "the form did not load");
+        Assert.Null(failure);
+    }
+
+    public void Ui(Action action)
+    {
+        Form.Invoke(action);
+    }
+
+    public object Field(string name)
+    {
+        return typeof(DMC_Form).GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Form);
+    }
+
+    public MenuItem Item(string name)
+    {
+        return (MenuItem)Field(name);
+    }
+
+    // An event handler of the form, as its component raises it.
+    public void Raise(string handler)
+    {
+        Ui(() => typeof(DMC_Form).GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Form, new object[] { null, EventArgs.Empty }));
+    }
+
+    public static bool WaitFor(Func<bool> condition, int ms = 15000)
+    {
+        for (Stopwatch watch = Stopwatch.StartNew(); watch.ElapsedMilliseconds < ms; Thread.Sleep(100))
+            if (condition())
+                return true;
+        return condition();
+    }
+
+    // The stand-in's command, as a user playing the OS runs it.
+    public void Command(string arguments)
+    {
+        using (Process command = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "epm-host"), arguments) { UseShellExecute = false }))
+            command.WaitForExit();
+    }
+
+    public void Dispose()
+    {
+        if (Form != null && !Form.IsDisposed)
+            Ui(() => Form.Close());
+        if (UiThread != null)
+            UiThread.Join(10000);
+        Directory.Delete(Dir, true);
+    }
+}
