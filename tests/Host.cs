@@ -41,6 +41,26 @@ class Host : IDisposable
         return File.Exists(path) ? File.ReadAllText(path) : "";
     }
 
+    // The bytes of a stored scheme's "power" or "processor" policy, and a 32-bit word written into one.
+    public byte[] Policy(int scheme, string name)
+    {
+        string line = Array.Find(Read("schemes/" + scheme).Split('\n'), l => l.StartsWith(name + "="));
+        byte[] bytes = new byte[(line.Length - name.Length - 1) / 2];
+        for (int i = 0; i < bytes.Length; i++)
+            bytes[i] = Convert.ToByte(line.Substring(name.Length + 1 + i * 2, 2), 16);
+        return bytes;
+    }
+
+    public void SetPolicyWord(int scheme, string name, int offset, int value)
+    {
+        byte[] bytes = Policy(scheme, name);
+        BitConverter.GetBytes(value).CopyTo(bytes, offset);
+        string[] lines = Read("schemes/" + scheme).Split('\n');
+        int i = Array.FindIndex(lines, l => l.StartsWith(name + "="));
+        lines[i] = name + "=" + BitConverter.ToString(bytes).Replace("-", "").ToLower();
+        Write("schemes/" + scheme, string.Join("\n", lines));
+    }
+
     public void Setting(string subKey, string name, int value)
     {
         using (RegistryKey key = Registry.CurrentUser.CreateSubKey("Software\\ePower_DMC" + subKey))
