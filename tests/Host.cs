@@ -45,10 +45,23 @@ class Host : IDisposable
     public byte[] Policy(int scheme, string name)
     {
         string line = Array.Find(Read("schemes/" + scheme).Split('\n'), l => l.StartsWith(name + "="));
-        byte[] bytes = new byte[(line.Length - name.Length - 1) / 2];
+        return Hex(line.Substring(name.Length + 1));
+    }
+
+    public static byte[] Hex(string hex)
+    {
+        hex = hex.Trim();
+        byte[] bytes = new byte[hex.Length / 2];
         for (int i = 0; i < bytes.Length; i++)
-            bytes[i] = Convert.ToByte(line.Substring(name.Length + 1 + i * 2, 2), 16);
+            bytes[i] = Convert.ToByte(hex.Substring(i * 2, 2), 16);
         return bytes;
+    }
+
+    // The icon the tray shows now.
+    public object TrayIcon()
+    {
+        object trayIcon = Field("notifyIconEx_TrayIcon");
+        return trayIcon.GetType().GetProperty("Icon").GetValue(trayIcon);
     }
 
     public void SetPolicyWord(int scheme, string name, int offset, int value)

@@ -14,20 +14,18 @@ public class PowerTests
             host.Setting("", "DCScheme", 1);
             host.Start();
             Icon[] icons = (Icon[])host.Field("IconList");
-            object trayIcon = host.Field("notifyIconEx_TrayIcon");
-            Icon Shown() => (Icon)trayIcon.GetType().GetProperty("Icon").GetValue(trayIcon);
             Timer polling = (Timer)host.Field("Batt_Polling_Timer_ACDC");
 
             // On battery: icon 12, the DC scheme, and Windows' battery meter switched off.
-            Assert.Same(icons[12], Shown());
+            Assert.Same(icons[12], host.TrayIcon());
             Assert.Equal("1", host.Read("active").Trim());
-            Assert.Equal(0, HexBytes(host.Read("global"))[172] & 1);
+            Assert.Equal(0, Host.Hex(host.Read("global"))[172] & 1);
 
             host.Ui(() => polling.Interval = 200);
             host.Command("power ac=1");
 
             // The broadcast WM_POWERBROADCAST: 45% on AC is icon 8, and the AC scheme is applied.
-            Assert.True(Host.WaitFor(() => Shown() == icons[8]));
+            Assert.True(Host.WaitFor(() => host.TrayIcon() == icons[8]));
             Assert.Equal("0", host.Read("active").Trim());
             Assert.True(Host.WaitFor(() => polling.Enabled));
             Assert.True(Host.WaitFor(() => !polling.Enabled));
@@ -43,22 +41,12 @@ public class PowerTests
             host.Write("power", "ac=1\npercent=95\n");
             host.Start();
             Icon[] icons = (Icon[])host.Field("IconList");
-            object trayIcon = host.Field("notifyIconEx_TrayIcon");
-            Assert.Same(icons[11], trayIcon.GetType().GetProperty("Icon").GetValue(trayIcon));
+            Assert.Same(icons[11], host.TrayIcon());
 
             // Without a battery the rate is unknown (255) and the highest no-battery icon shows.
             host.Write("devices/Battery", "");
             host.Command("power percent=5");
-            Assert.True(Host.WaitFor(() => trayIcon.GetType().GetProperty("Icon").GetValue(trayIcon) == icons[5]));
+            Assert.True(Host.WaitFor(() => host.TrayIcon() == icons[5]));
         }
-    }
-
-    static byte[] HexBytes(string hex)
-    {
-        hex = hex.Trim();
-        byte[] bytes = new byte[hex.Length / 2];
-        for (int i = 0; i < bytes.Length; i++)
-            bytes[i] = System.Convert.ToByte(hex.Substring(i * 2, 2), 16);
-        return bytes;
     }
 }
