@@ -17,11 +17,6 @@ class Host : IDisposable
     public DMC_Form Form;
     public Thread UiThread;
 
-    static Host()
-    {
-        Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(Path.GetTempPath(), "epm-test-registry-" + Process.GetCurrentProcess().Id));
-    }
-
     public Host()
     {
         Directory.CreateDirectory(Dir);
