@@ -181,29 +181,29 @@ internal partial class Module {
 	[DllImport("kernel32.dll", CallingConvention=CallingConvention.StdCall)]
 	[return: MarshalAs(UnmanagedType.U1)]
 	public static extern unsafe bool aoy(WMI* p0);
-	[DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
+	[DllImport("powrprof.dll", CallingConvention=CallingConvention.StdCall)]
 	public static extern unsafe byte ReadProcessorPwrScheme(uint p0, _MACHINE_PROCESSOR_POWER_POLICY* p1);
-	[DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
+	[DllImport("powrprof.dll", CallingConvention=CallingConvention.StdCall)]
 	public static extern unsafe byte ReadPwrScheme(uint p0, _POWER_POLICY* p1);
-	[DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
+	[DllImport("powrprof.dll", CallingConvention=CallingConvention.StdCall)]
 	public static extern unsafe byte ReadGlobalPwrPolicy(_GLOBAL_POWER_POLICY* p0);
-	[DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
+	[DllImport("powrprof.dll", CallingConvention=CallingConvention.StdCall)]
 	public static extern unsafe byte GetActivePwrScheme(uint* p0);
-	[DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
+	[DllImport("powrprof.dll", CallingConvention=CallingConvention.StdCall)]
 	public static extern unsafe byte WriteProcessorPwrScheme(uint p0, _MACHINE_PROCESSOR_POWER_POLICY* p1);
-	[DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
+	[DllImport("powrprof.dll", CallingConvention=CallingConvention.StdCall)]
 	public static extern unsafe byte WritePwrScheme(uint* p0, sbyte* p1, sbyte* p2, _POWER_POLICY* p3);
-	[DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
+	[DllImport("powrprof.dll", CallingConvention=CallingConvention.StdCall)]
 	public static extern byte DeletePwrScheme(uint p0);
-	[DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
+	[DllImport("powrprof.dll", CallingConvention=CallingConvention.StdCall)]
 	public static extern byte IsPwrSuspendAllowed();
-	[DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
+	[DllImport("powrprof.dll", CallingConvention=CallingConvention.StdCall)]
 	public static extern byte IsPwrHibernateAllowed();
-	[DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
+	[DllImport("powrprof.dll", CallingConvention=CallingConvention.StdCall)]
 	public static extern unsafe byte SetActivePwrScheme(uint p0, _GLOBAL_POWER_POLICY* p1, _POWER_POLICY* p2);
-	[DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
+	[DllImport("powrprof.dll", CallingConvention=CallingConvention.StdCall)]
 	public static extern byte CanUserWritePwrScheme();
-	[DllImport("KERNEL32.dll", CallingConvention=CallingConvention.StdCall)]
+	[DllImport("powrprof.dll", CallingConvention=CallingConvention.StdCall)]
 	public static extern unsafe byte WriteGlobalPwrPolicy(_GLOBAL_POWER_POLICY* p0);
 	[DllImport("powrprof.dll", CallingConvention=CallingConvention.StdCall)]
 	public static extern byte EnumPwrSchemes(PWRSCHEMESENUMPROC p0, IntPtr p1);
@@ -2102,8 +2102,8 @@ internal partial class Module {
 		if (regKey != null)
 		{
 			int nResult;
-			// A missing value causes a NullReferenceException, which returns 0. A value that is
-			// not numeric raises FormatException, which is not caught here.
+			// A missing value (NullReferenceException), or one that is not a number that fits an
+			// int (FormatException, OverflowException), returns 0.
 			try
 			{
 				*(int*)pdwData = Convert.ToInt32(
@@ -2111,7 +2111,7 @@ internal partial class Module {
 				regKey.Close();
 				nResult = 1;
 			}
-			catch (NullReferenceException ex)
+			catch (Exception ex) when (ex is NullReferenceException || ex is FormatException || ex is OverflowException)
 			{
 				Console.WriteLine(ex.Message.ToString());
 				regKey.Close();

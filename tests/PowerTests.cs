@@ -16,8 +16,8 @@ public class PowerTests
             Icon[] icons = (Icon[])host.Field("IconList");
             Timer polling = (Timer)host.Field("Batt_Polling_Timer_ACDC");
 
-            // On battery: icon 12, the DC scheme, and Windows' battery meter switched off.
-            Assert.Same(icons[12], host.TrayIcon());
+            // On battery at 45%: icon 2, the DC scheme, and Windows' battery meter switched off.
+            Assert.Same(icons[2], host.TrayIcon());
             Assert.Equal("1", host.Read("active").Trim());
             Assert.Equal(0, Host.Hex(host.Read("global"))[172] & 1);
 
@@ -43,10 +43,10 @@ public class PowerTests
             Icon[] icons = (Icon[])host.Field("IconList");
             Assert.Same(icons[11], host.TrayIcon());
 
-            // Without a battery the rate is unknown (255) and the highest no-battery icon shows.
+            // Without a battery the rate is unknown (255): icon 12 shows, not a battery level.
             host.Write("devices/Battery", "");
             host.Command("power percent=5");
-            Assert.True(Host.WaitFor(() => host.TrayIcon() == icons[5]));
+            Assert.True(Host.WaitFor(() => host.TrayIcon() == icons[12]));
         }
     }
 }

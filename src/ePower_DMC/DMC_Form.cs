@@ -426,8 +426,8 @@ namespace ePower_DMC
 
 
             // When a battery is present, the charging icons 6 to 11 are used only when AC is
-            // present and the power source flag is set; otherwise icon 12 is shown. The
-            // battery-absent branch uses icons 0 to 5, so IconList must hold at least 13 entries.
+            // present and the power source flag is set; otherwise the battery icons 0 to 5 show
+            // its level. Without a battery icon 12 is shown, so IconList must hold 13 entries.
             if( pDM->nBatteryInstalled != 0 )
             {
                 if( pDM->nACInstalled != 0 && pDM->nPowerSource != 0 )
@@ -466,36 +466,35 @@ namespace ePower_DMC
                 }   
                 else
                 {
-                    notifyIconEx_TrayIcon.Icon = this.IconList[12];                    
-                    
-                }    
+                    if( (uint)pDM->nBatt_Rate >= 90 )
+                    {
+                        notifyIconEx_TrayIcon.Icon = this.IconList[5];
+                    }
+                    else if( (uint)pDM->nBatt_Rate >= 70 )
+                    {
+                        notifyIconEx_TrayIcon.Icon = this.IconList[4];
+                    }
+                    else if( (uint)pDM->nBatt_Rate >= 50 )
+                    {
+                        notifyIconEx_TrayIcon.Icon= this.IconList[3];
+                    } 
+                    else if( (uint)pDM->nBatt_Rate >= 30 )
+                    {
+                        notifyIconEx_TrayIcon.Icon= this.IconList[2];
+                    } 
+                    else if( (uint)pDM->nBatt_Rate >= 10 )
+                    {
+                        notifyIconEx_TrayIcon.Icon= this.IconList[1];
+                    } 
+                    else
+                    {
+                        notifyIconEx_TrayIcon.Icon= this.IconList[0];
+                    } 
+                }
             }
             else
-            {        
-                if( (uint)pDM->nBatt_Rate >= 90 )
-                {
-                    notifyIconEx_TrayIcon.Icon = this.IconList[5];
-                }
-                else if( (uint)pDM->nBatt_Rate >= 70 )
-                {
-                    notifyIconEx_TrayIcon.Icon = this.IconList[4];
-                }
-                else if( (uint)pDM->nBatt_Rate >= 50 )
-                {
-                    notifyIconEx_TrayIcon.Icon= this.IconList[3];
-                } 
-                else if( (uint)pDM->nBatt_Rate >= 30 )
-                {
-                    notifyIconEx_TrayIcon.Icon= this.IconList[2];
-                } 
-                else if( (uint)pDM->nBatt_Rate >= 10 )
-                {
-                    notifyIconEx_TrayIcon.Icon= this.IconList[1];
-                } 
-                else
-                {
-                    notifyIconEx_TrayIcon.Icon= this.IconList[0];
-                } 
+            {
+                notifyIconEx_TrayIcon.Icon = this.IconList[12];
             }
         }
                 
