@@ -411,7 +411,7 @@ internal partial class Module {
 	{
 		*(int*)((byte*)e + 12) = -1;
 		*(int*)((byte*)e + 16) = -1;
-		*(int*)e = (int)zq(e);
+		*(int*)e = (int)BatteryGetCount(e);
 		return (e);
 	}
 	public static unsafe void BatteryDestruct(Battery* e)
@@ -798,7 +798,7 @@ internal partial class Module {
 				delete(memory);
 			}
 		}
-		ra = instance;
+		pSetupDI = instance;
 	}
 	public static unsafe void CreateRegEdit()
 	{
@@ -825,7 +825,7 @@ internal partial class Module {
 				delete(memory);
 			}
 		}
-		qw = instance;
+		pRegEdit = instance;
 	}
 	public static unsafe void CreateWmi()
 	{
@@ -837,7 +837,7 @@ internal partial class Module {
 		{
 			if (memory != null)
 			{
-				instance = amx(memory);
+				instance = WmiConstruct(memory);
 			}
 			else
 			{
@@ -852,7 +852,7 @@ internal partial class Module {
 				delete(memory);
 			}
 		}
-		rg = instance;
+		pWmi = instance;
 	}
 	public static unsafe void CreateBattery()
 	{
@@ -879,7 +879,7 @@ internal partial class Module {
 				delete(memory);
 			}
 		}
-		rb = instance;
+		pBattery = instance;
 	}
 	public static unsafe void CreatePwrScheme()
 	{
@@ -891,7 +891,7 @@ internal partial class Module {
 		{
 			if (memory != null)
 			{
-				instance = ahq(memory);
+				instance = PwrSchemeConstruct(memory);
 			}
 			else
 			{
@@ -906,7 +906,7 @@ internal partial class Module {
 				delete(memory);
 			}
 		}
-		qr = instance;
+		pPwrScheme = instance;
 	}
 	public static unsafe void CreateVga()
 	{
@@ -918,7 +918,7 @@ internal partial class Module {
 		{
 			if (memory != null)
 			{
-				instance = ale(memory);
+				instance = VgaConstruct(memory);
 			}
 			else
 			{
@@ -933,7 +933,7 @@ internal partial class Module {
 				delete(memory);
 			}
 		}
-		qq = instance;
+		pVga = instance;
 	}
 	public static unsafe int PowerManagerCheck(ePower_DM* e)
 	{
@@ -941,7 +941,7 @@ internal partial class Module {
 	}
 	/// <summary>
 	/// The flag at +60 stays set while the switch runs and is cleared at the end. The index at +72
-	/// is updated before adc and adh run, so they see the new scheme.
+	/// is updated before ApplySchemeDevices and ApplySchemePolicy run, so they see the new scheme.
 	/// </summary>
 	public static unsafe int ChangeScheme(ePower_DM* e, int SchemeIndex)
 	{
@@ -952,35 +952,35 @@ internal partial class Module {
 		// the flag.
 		if (curSchemeIndex != SchemeIndex)
 		{
-			adc(e, SchemeIndex);
-			adh(e, SchemeIndex);
+			ApplySchemeDevices(e, SchemeIndex);
+			ApplySchemePolicy(e, SchemeIndex);
 			*(int*)((byte*)e + 72) = SchemeIndex;
 			if (*(int*)((byte*)e + 32) != 0)
 			{
-				// Only scheme 4 passes 2 to adg. All others, including unknown indexes, pass 1.
+				// Only scheme 4 passes 2 to SetDisplaySaving. All others, including unknown indexes, pass 1.
 				switch (SchemeIndex)
 				{
 					case 0:
-						adg(e, 1);
+						SetDisplaySaving(e, 1);
 						break;
 					case 1:
-						adg(e,  1);
+						SetDisplaySaving(e,  1);
 						break;
 					case 2:
-						adg(e,  1);
+						SetDisplaySaving(e,  1);
 						break;
 					case 3:
-						adg(e,  1);
+						SetDisplaySaving(e,  1);
 						break;
 					case 4:
-						adg(e,  2);
+						SetDisplaySaving(e,  2);
 						break;
 					default:
-						adg(e,  1);
+						SetDisplaySaving(e,  1);
 						break;
 				}
 			}
-			aep(e, 2304, 1, SchemeIndex);
+			BroadcastMessage(e, 2304, 1, SchemeIndex);
 		}
 		*(int*)((byte*)e + 60) = 0;
 		return 1;
@@ -988,22 +988,22 @@ internal partial class Module {
 	public static unsafe int GetDeviceEnabled(ePower_DM* e, DEVICE_NODE* pDeviceNode, int* bEnabled, int SchemeIndex, int bOnAC)
 	{
 		// A SchemeIndex other than -1 handles the per-scheme setting. A SchemeIndex of -1 acts on
-		// the device now. Type 1 goes through ra, type 0 goes through rg, and any other type
+		// the device now. Type 1 goes through pSetupDI, type 0 goes through pWmi, and any other type
 		// returns 0.
 		if (null != pDeviceNode)
 		{
 			if (-1 != SchemeIndex)
 			{
-				return adn(e, pDeviceNode, bEnabled, SchemeIndex, bOnAC);
+				return GetSchemeDeviceEnabled(e, pDeviceNode, bEnabled, SchemeIndex, bOnAC);
 			}
 			int deviceType = *(int*)((byte*)pDeviceNode + 12);
 			if (1 == deviceType)
 			{
-				return akx(ra, pDeviceNode, bEnabled);
+				return SetupDIGetDeviceEnabled(pSetupDI, pDeviceNode, bEnabled);
 			}
 			if (0 == deviceType)
 			{
-				return ang(rg, *(int*)((byte*)pDeviceNode + 8), bEnabled) ? 1 : 0;
+				return WmiGetDeviceEnabled(pWmi, *(int*)((byte*)pDeviceNode + 8), bEnabled) ? 1 : 0;
 			}
 		}
 		return 0;
@@ -1014,27 +1014,27 @@ internal partial class Module {
 		{
 			if (-1 != SchemeIndex)
 			{
-				return ado(e, pDeviceNode, bEnabled, SchemeIndex, bOnAC);
+				return SetSchemeDeviceEnabled(e, pDeviceNode, bEnabled, SchemeIndex, bOnAC);
 			}
 			int deviceType = *(int*)((byte*)pDeviceNode + 12);
 			if (1 == deviceType)
 			{
-				int result = aky(ra, pDeviceNode, bEnabled);
-				// The change is reported and aes is called only after a successful change.
+				int result = SetupDISetDeviceEnabled(pSetupDI, pDeviceNode, bEnabled);
+				// The change is reported and UpdateDevicesInfo is called only after a successful change.
 				if (result != 0)
 				{
-					aep(e, 2305, *(ushort*)pDeviceNode, bEnabled);
-					aes(e);
+					BroadcastMessage(e, 2305, *(ushort*)pDeviceNode, bEnabled);
+					UpdateDevicesInfo(e);
 				}
 				return result;
 			}
 			if (0 == deviceType)
 			{
-				int result = anh(rg, *(int*)((byte*)pDeviceNode + 8), bEnabled) ? 1 : 0;
+				int result = WmiSetDeviceEnabled(pWmi, *(int*)((byte*)pDeviceNode + 8), bEnabled) ? 1 : 0;
 				if (result != 0)
 				{
-					aep(e, 2305, *(ushort*)pDeviceNode, bEnabled);
-					aes(e);
+					BroadcastMessage(e, 2305, *(ushort*)pDeviceNode, bEnabled);
+					UpdateDevicesInfo(e);
 				}
 				return result;
 			}
@@ -1047,26 +1047,26 @@ internal partial class Module {
 		{
 			if (-1 != SchemeIndex)
 			{
-				return adr(e, pDeviceNode, pValue, SchemeIndex, bOnAC);
+				return GetSchemeDeviceValue(e, pDeviceNode, pValue, SchemeIndex, bOnAC);
 			}
 			int deviceType = *(int*)((byte*)pDeviceNode + 12);
 			if (0 == deviceType)
 			{
-				return ani(rg, *(int*)((byte*)pDeviceNode + 8), pValue) ? 1 : 0;
+				return WmiGetDeviceValue(pWmi, *(int*)((byte*)pDeviceNode + 8), pValue) ? 1 : 0;
 			}
 			if (2 == deviceType)
 			{
 				// When the flag at +48 is set, the level comes from the active power scheme.
-				// Otherwise adu supplies it.
+				// Otherwise GetCpuSpeedLevel supplies it.
 				if (*(int*)((byte*)e + 48) != 0)
 				{
-					int curScheme = (int)ahv(qr);
+					int curScheme = (int)PwrSchemeGetActive(pPwrScheme);
 					// Reads the current scheme before the speed level is taken from it.
-					bool read = PwrSchemeRead(qr, curScheme);
-					*(int*)pValue = PwrSchemeGetSpeedMode(qr);
+					bool read = PwrSchemeRead(pPwrScheme, curScheme);
+					*(int*)pValue = PwrSchemeGetSpeedMode(pPwrScheme);
 					return read ? 1 : 0;
 				}
-				return adu(e, pValue);
+				return GetCpuSpeedLevel(e, pValue);
 			}
 		}
 		return 0;
@@ -1077,16 +1077,16 @@ internal partial class Module {
 		{
 			if (-1 != SchemeIndex)
 			{
-				return ads(e, pDeviceNode, Value, SchemeIndex, bOnAC);
+				return SetSchemeDeviceValue(e, pDeviceNode, Value, SchemeIndex, bOnAC);
 			}
 			int deviceType = *(int*)((byte*)pDeviceNode + 12);
 			if (0 == deviceType)
 			{
-				int result = anj(rg, *(int*)((byte*)pDeviceNode + 8), Value) ? 1 : 0;
+				int result = WmiSetDeviceValue(pWmi, *(int*)((byte*)pDeviceNode + 8), Value) ? 1 : 0;
 				if (result != 0)
 				{
-					aep(e, 2305, *(ushort*)pDeviceNode, (int)Value);
-					aes(e);
+					BroadcastMessage(e, 2305, *(ushort*)pDeviceNode, (int)Value);
+					UpdateDevicesInfo(e);
 				}
 				return result;
 			}
@@ -1094,35 +1094,35 @@ internal partial class Module {
 			{
 				if (*(int*)((byte*)e + 48) != 0)
 				{
-					PwrSchemeRead(qr, *(int*)((byte*)e + 72));
-					PwrSchemeSetSpeedMode(qr, Value);
-					int applied = PwrSchemeApply(qr, true) ? 1 : 0;
+					PwrSchemeRead(pPwrScheme, *(int*)((byte*)e + 72));
+					PwrSchemeSetSpeedMode(pPwrScheme, Value);
+					int applied = PwrSchemeApply(pPwrScheme, true) ? 1 : 0;
 
-					// Level 1 passes 6 to anw and every other level passes 0. This happens even
+					// Level 1 passes 6 to WmiSetCpuThrottle and every other level passes 0. This happens even
 					// when applying the scheme failed.
 					if (1 == Value)
 					{
-						anw(rg, 6);
+						WmiSetCpuThrottle(pWmi, 6);
 					}
 					else
 					{
-						anw(rg, 0);
+						WmiSetCpuThrottle(pWmi, 0);
 					}
 
 					if (applied != 0)
 					{
-						aep(e, 2305, *(ushort*)pDeviceNode, (int)Value);
-						ali(qq, (int)Value);
-						aes(e);
+						BroadcastMessage(e, 2305, *(ushort*)pDeviceNode, (int)Value);
+						VgaSetLevel(pVga, (int)Value);
+						UpdateDevicesInfo(e);
 					}
 					return applied;
 				}
 				int changed = SetCpuSpeedLevel(e, Value);
 				if (changed != 0)
 				{
-					aep(e, 2305, *(ushort*)pDeviceNode, (int)Value);
-					ali(qq, (int)Value);
-					aes(e);
+					BroadcastMessage(e, 2305, *(ushort*)pDeviceNode, (int)Value);
+					VgaSetLevel(pVga, (int)Value);
+					UpdateDevicesInfo(e);
 				}
 				return changed;
 			}
@@ -1131,24 +1131,24 @@ internal partial class Module {
 	}
 	public static unsafe int SetCpuSpeedLevel(ePower_DM* e, uint CpuSpeedLevel)
 	{
-		// Levels 1 to 4 pick the value passed to anw. Any other level passes 0 and returns 0 as a
+		// Levels 1 to 4 pick the value passed to WmiSetCpuThrottle. Any other level passes 0 and returns 0 as a
 		// failure.
 		switch ((int)CpuSpeedLevel - 1)
 		{
 		case 0:
-			anw(rg, 3);
+			WmiSetCpuThrottle(pWmi, 3);
 			return 1;
 		case 1:
-			anw(rg, 4);
+			WmiSetCpuThrottle(pWmi, 4);
 			return 1;
 		case 2:
-			anw(rg, 6);
+			WmiSetCpuThrottle(pWmi, 6);
 			return 1;
 		case 3:
-			anw(rg, 0);
+			WmiSetCpuThrottle(pWmi, 0);
 			return 1;
 		default:
-			anw(rg, 0);
+			WmiSetCpuThrottle(pWmi, 0);
 			return 0;
 		}
 	}
@@ -1212,14 +1212,14 @@ internal partial class Module {
 		case 63:
 		case 67:
 		case 70:
-			if (SetDeviceEnabled(e, adx(e, EpmObject), (int)ObjectValue, -1, 0) == 0)
+			if (SetDeviceEnabled(e, FindDeviceNode(e, EpmObject), (int)ObjectValue, -1, 0) == 0)
 			{
 				return -1;
 			}
 			break;
 		case 82:
 		case 90:
-			if (SetDeviceValue(e, adx(e, EpmObject), ObjectValue, -1, 0) == 0)
+			if (SetDeviceValue(e, FindDeviceNode(e, EpmObject), ObjectValue, -1, 0) == 0)
 			{
 				return -1;
 			}
@@ -1238,20 +1238,20 @@ internal partial class Module {
 		case 63:
 		case 67:
 		case 70:
-			if (SetDeviceEnabled(e, adx(e, EpmObject), (int)ObjectValue, SchemeIndex, bOnAC) == 0)
+			if (SetDeviceEnabled(e, FindDeviceNode(e, EpmObject), (int)ObjectValue, SchemeIndex, bOnAC) == 0)
 			{
 				return 31;
 			}
 			break;
 		case 82:
 		case 90:
-			if (SetDeviceValue(e, adx(e, EpmObject), ObjectValue, SchemeIndex, bOnAC) == 0)
+			if (SetDeviceValue(e, FindDeviceNode(e, EpmObject), ObjectValue, SchemeIndex, bOnAC) == 0)
 			{
 				return 31;
 			}
 			break;
 		case 111:
-			if (aej(e, SchemeIndex, ObjectValue) == 0)
+			if (CheckSchemeObject(e, SchemeIndex, ObjectValue) == 0)
 			{
 				return 31;
 			}
@@ -1266,13 +1266,13 @@ internal partial class Module {
 	}
 	public static unsafe int UpdatePowerSource(ePower_DM* e)
 	{
-		// When aeb returns zero, nothing changes. Otherwise it returns 1 only when a scheme switch
+		// When ReadPowerStatus returns zero, nothing changes. Otherwise it returns 1 only when a scheme switch
 		// happened.
-		if (aeb(e) == 0)
+		if (ReadPowerStatus(e) == 0)
 		{
 			return 0;
 		}
-		adk(e);
+		ReadBatteryInfo(e);
 		int targetSchemeIndex;
 		// The flag at +36 chooses between the AC scheme at +76 and the DC scheme at +80.
 		// GetProperty reports it as property 4.
@@ -1293,7 +1293,7 @@ internal partial class Module {
 	}
 	public static unsafe int ApplyCurrentScheme(ePower_DM* e)
 	{
-		if (aeb(e) == 0)
+		if (ReadPowerStatus(e) == 0)
 		{
 			return 0;
 		}
@@ -1328,11 +1328,11 @@ internal partial class Module {
 	}
 	public static unsafe uint MonitorThreadProc(void* pParam)
 	{
-		// This loop never ends. It calls aes once a minute, so the thread only stops when the
+		// This loop never ends. It calls UpdateDevicesInfo once a minute, so the thread only stops when the
 		// process ends.
 		for (;;)
 		{
-			aes((ePower_DM*)pParam);
+			UpdateDevicesInfo((ePower_DM*)pParam);
 			Sleep(60000);
 		}
 	}
@@ -2061,15 +2061,15 @@ internal partial class Module {
 	}
 	public static unsafe void InitWin9xThunk(void** ppThunk, void* pfnWin9x, void* pfnNT)
 	{
-		// The OS check runs once and its result is cached in ry. The high bit of GetVersion is set
+		// The OS check runs once and its result is cached in bWin9x. The high bit of GetVersion is set
 		// on Win9x.
-		if (0 == (rz & 1))
+		if (0 == (nWin9xChecked & 1))
 		{
-			rz |= 1;
-			ry = (GetVersion() & 0x80000000) != 0;
+			nWin9xChecked |= 1;
+			bWin9x = (GetVersion() & 0x80000000) != 0;
 		}
 		void* value;
-		if (ry)
+		if (bWin9x)
 		{
 			value = pfnWin9x;
 		}
@@ -2422,19 +2422,19 @@ internal partial class Module {
 	{
 		return 0;
 	}
-	public static unsafe CSetupDI* ra;
-	public static unsafe CRegEdit* qw;
-	public static unsafe WMI* rg;
-	public static unsafe Battery* rb;
-	public static unsafe PwrScheme* qr;
-	public static unsafe VGA* qq;
-	public static bool ry;
-	public static int rz;
+	public static unsafe CSetupDI* pSetupDI;
+	public static unsafe CRegEdit* pRegEdit;
+	public static unsafe WMI* pWmi;
+	public static unsafe Battery* pBattery;
+	public static unsafe PwrScheme* pPwrScheme;
+	public static unsafe VGA* pVga;
+	public static bool bWin9x;
+	public static int nWin9xChecked;
 	public static unsafe sbyte* CurPolInUse_sName;
 	public static unsafe sbyte* CurPolInUse_sDesc;
 	// Setup classes of the type 1 device nodes; +8 of the node indexes this list.
 	public static readonly string[] SetupClassNames = { "Net", "PCMCIA", "1394", "CDROM" };
-	public static unsafe int aeb(ePower_DM* e)
+	public static unsafe int ReadPowerStatus(ePower_DM* e)
 	{
 		_SYSTEM_POWER_STATUS status;
 		int result = GetSystemPowerStatus(&status);
@@ -2447,7 +2447,7 @@ internal partial class Module {
 		}
 		return result;
 	}
-	public static unsafe int adk(ePower_DM* e)
+	public static unsafe int ReadBatteryInfo(ePower_DM* e)
 	{
 		_SYSTEM_POWER_STATUS status;
 		if (GetSystemPowerStatus(&status) == 0)
@@ -2459,7 +2459,7 @@ internal partial class Module {
 		*(int*)((byte*)e + 100) = status.BatteryLifePercent;
 		*(int*)((byte*)e + 104) = (int)status.BatteryLifeTime;
 		*(int*)((byte*)e + 96) = (int)status.BatteryFullLifeTime;
-		if (*(int*)rb != 0)
+		if (*(int*)pBattery != 0)
 		{
 			// The capacities of the first battery: its device path, then the battery tag, then
 			// BatteryInformation (designed capacity at +12, full-charged capacity at +16).
@@ -2475,7 +2475,7 @@ internal partial class Module {
 				*(uint*)detail = 8;
 				if (SetupDiGetDeviceInterfaceDetailA(hDevInfo, &interfaceData, (_SP_DEVICE_INTERFACE_DETAIL_DATA_A*)detail, size, &size, null) != 0)
 				{
-					void* hBattery = BatteryOpenDevice(rb, (sbyte*)detail + 4);
+					void* hBattery = BatteryOpenDevice(pBattery, (sbyte*)detail + 4);
 					if (hBattery != (void*)-1)
 					{
 						uint wait = 0;
@@ -2485,8 +2485,8 @@ internal partial class Module {
 						if (DeviceIoControl(hBattery, 0x294040, &wait, 4, query, 4, &returned, null) != 0
 							&& DeviceIoControl(hBattery, 0x294044, query, 12, info, 36, &returned, null) != 0)
 						{
-							*(int*)((byte*)rb + 12) = *(int*)(info + 12);
-							*(int*)((byte*)rb + 16) = *(int*)(info + 16);
+							*(int*)((byte*)pBattery + 12) = *(int*)(info + 12);
+							*(int*)((byte*)pBattery + 16) = *(int*)(info + 16);
 						}
 						CloseHandle(hBattery);
 					}
@@ -2494,11 +2494,11 @@ internal partial class Module {
 			}
 			SetupDiDestroyDeviceInfoList(hDevInfo);
 		}
-		*(int*)((byte*)e + 108) = *(int*)((byte*)rb + 12);
-		*(int*)((byte*)e + 112) = *(int*)((byte*)rb + 16);
+		*(int*)((byte*)e + 108) = *(int*)((byte*)pBattery + 12);
+		*(int*)((byte*)e + 112) = *(int*)((byte*)pBattery + 16);
 		return 1;
 	}
-	public static unsafe uint zq(Battery* e)
+	public static unsafe uint BatteryGetCount(Battery* e)
 	{
 		// The batteries are the device interfaces of the battery class (DIGCF_PRESENT |
 		// DIGCF_DEVICEINTERFACE).
@@ -2514,7 +2514,7 @@ internal partial class Module {
 		SetupDiDestroyDeviceInfoList(hDevInfo);
 		return count;
 	}
-	public static unsafe int aes(ePower_DM* e)
+	public static unsafe int UpdateDevicesInfo(ePower_DM* e)
 	{
 		// Wireless, Bluetooth, LAN, Cardbus, Firewire and ODD go to +120 on, each 1 on, 0 off and
 		// -1 absent. The LCD level goes to +20.
@@ -2522,17 +2522,17 @@ internal partial class Module {
 		for (int i = 0; i < 6; i++)
 		{
 			int bEnabled;
-			if (GetDeviceEnabled(e, adx(e, objects[i]), &bEnabled, -1, 0) == 0)
+			if (GetDeviceEnabled(e, FindDeviceNode(e, objects[i]), &bEnabled, -1, 0) == 0)
 			{
 				bEnabled = -1;
 			}
 			*(int*)((byte*)e + 120 + i * 4) = bEnabled;
 		}
 		uint level;
-		*(int*)((byte*)e + 20) = GetDeviceValue(e, adx(e, 82), &level, -1, 0) != 0 ? (int)level : -1;
+		*(int*)((byte*)e + 20) = GetDeviceValue(e, FindDeviceNode(e, 82), &level, -1, 0) != 0 ? (int)level : -1;
 		return 1;
 	}
-	public static unsafe DEVICE_NODE* adx(ePower_DM* e, ushort EpmObject)
+	public static unsafe DEVICE_NODE* FindDeviceNode(ePower_DM* e, ushort EpmObject)
 	{
 		// The device table: 8 nodes of 16 bytes after the 16 scheme records, at +8592.
 		for (int i = 0; i < 8; i++)
@@ -2560,7 +2560,7 @@ internal partial class Module {
 		}
 		return SetupDiGetClassDevsA(&guid, null, null, 2);
 	}
-	public static unsafe int akx(CSetupDI* e, DEVICE_NODE* pDeviceNode, int* bEnabled)
+	public static unsafe int SetupDIGetDeviceEnabled(CSetupDI* e, DEVICE_NODE* pDeviceNode, int* bEnabled)
 	{
 		// Enabled when every device of the class is started. No device returns 0.
 		void* hDevInfo = SetupDIGetClassDevs(pDeviceNode);
@@ -2583,7 +2583,7 @@ internal partial class Module {
 		SetupDiDestroyDeviceInfoList(hDevInfo);
 		return i != 0 ? 1 : 0;
 	}
-	public static unsafe int aky(CSetupDI* e, DEVICE_NODE* pDeviceNode, int bEnabled)
+	public static unsafe int SetupDISetDeviceEnabled(CSetupDI* e, DEVICE_NODE* pDeviceNode, int bEnabled)
 	{
 		void* hDevInfo = SetupDIGetClassDevs(pDeviceNode);
 		if (hDevInfo == (void*)-1)
@@ -2607,7 +2607,7 @@ internal partial class Module {
 		SetupDiDestroyDeviceInfoList(hDevInfo);
 		return result;
 	}
-	public static unsafe WMI* amx(WMI* e)
+	public static unsafe WMI* WmiConstruct(WMI* e)
 	{
 		// +0 the IWbemLocator, +8 the IWbemServices of ROOT\WMI (null when there is none).
 		*(void**)e = null;
@@ -2706,36 +2706,36 @@ internal partial class Module {
 		return hr >= 0;
 	}
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static unsafe bool ang(WMI* e, int DeviceId, int* bEnabled)
+	public static unsafe bool WmiGetDeviceEnabled(WMI* e, int DeviceId, int* bEnabled)
 	{
 		return WmiGet(e, DeviceId, "Enabled", bEnabled);
 	}
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static unsafe bool anh(WMI* e, int DeviceId, int bEnabled)
+	public static unsafe bool WmiSetDeviceEnabled(WMI* e, int DeviceId, int bEnabled)
 	{
 		return WmiPut(e, DeviceId, "Enabled", bEnabled);
 	}
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static unsafe bool ani(WMI* e, int DeviceId, uint* pValue)
+	public static unsafe bool WmiGetDeviceValue(WMI* e, int DeviceId, uint* pValue)
 	{
 		return WmiGet(e, DeviceId, "Value", (int*)pValue);
 	}
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static unsafe bool anj(WMI* e, int DeviceId, uint Value)
+	public static unsafe bool WmiSetDeviceValue(WMI* e, int DeviceId, uint Value)
 	{
 		return WmiPut(e, DeviceId, "Value", (int)Value);
 	}
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static unsafe bool anw(WMI* e, int Throttle)
+	public static unsafe bool WmiSetCpuThrottle(WMI* e, int Throttle)
 	{
 		// The CPU throttle is the value of firmware device 90.
 		return WmiPut(e, 90, "Value", Throttle);
 	}
-	public static unsafe int adu(ePower_DM* e, uint* pValue)
+	public static unsafe int GetCpuSpeedLevel(ePower_DM* e, uint* pValue)
 	{
 		// The inverse of SetCpuSpeedLevel's table: throttle 3, 4, 6 and 0 are levels 1 to 4.
 		uint throttle;
-		if (!ani(rg, 90, &throttle))
+		if (!WmiGetDeviceValue(pWmi, 90, &throttle))
 		{
 			return 0;
 		}
@@ -2756,16 +2756,16 @@ internal partial class Module {
 		}
 		return 0;
 	}
-	public static unsafe PwrScheme* ahq(PwrScheme* e)
+	public static unsafe PwrScheme* PwrSchemeConstruct(PwrScheme* e)
 	{
 		for (int i = 0; i < 500; i++)
 		{
 			*((byte*)e + i) = 0;
 		}
-		PwrSchemeRead(e, (int)ahv(e));
+		PwrSchemeRead(e, (int)PwrSchemeGetActive(e));
 		return (e);
 	}
-	public static unsafe uint ahv(PwrScheme* e)
+	public static unsafe uint PwrSchemeGetActive(PwrScheme* e)
 	{
 		uint index = 0;
 		GetActivePwrScheme(&index);
@@ -2776,14 +2776,14 @@ internal partial class Module {
 	{
 		return WriteGlobalPwrPolicy((_GLOBAL_POWER_POLICY*)((byte*)e + 308)) != 0;
 	}
-	public static unsafe VGA* ale(VGA* e)
+	public static unsafe VGA* VgaConstruct(VGA* e)
 	{
 		// The current display mode is kept at +0 (a DEVMODEA); +156 is set when it was read.
 		*(ushort*)((byte*)e + 36) = 156;
 		*(int*)((byte*)e + 156) = EnumDisplaySettingsA(null, 0xFFFFFFFF, (_devicemodeA*)e);
 		return (e);
 	}
-	public static unsafe int ali(VGA* e, int Level)
+	public static unsafe int VgaSetLevel(VGA* e, int Level)
 	{
 		if (*(int*)((byte*)e + 156) == 0)
 		{
@@ -2812,12 +2812,12 @@ internal partial class Module {
 		}
 		return ChangeDisplaySettingsA((_devicemodeA*)lowest, 0) == 0 ? 1 : 0;
 	}
-	public static unsafe int adg(ePower_DM* e, int Mode)
+	public static unsafe int SetDisplaySaving(ePower_DM* e, int Mode)
 	{
 		// Mode 2 saves power with the lowest refresh rate; 1 goes back to the normal mode.
-		return ali(qq, Mode == 2 ? 1 : 4);
+		return VgaSetLevel(pVga, Mode == 2 ? 1 : 4);
 	}
-	public static unsafe int adc(ePower_DM* e, int SchemeIndex)
+	public static unsafe int ApplySchemeDevices(ePower_DM* e, int SchemeIndex)
 	{
 		// Every device setting of the scheme for the present source; unset ones are skipped.
 		int bOnAC = *(int*)((byte*)e + 36);
@@ -2825,21 +2825,21 @@ internal partial class Module {
 		{
 			DEVICE_NODE* pDeviceNode = (DEVICE_NODE*)((byte*)e + 8592 + i * 16);
 			uint value;
-			if (adr(e, pDeviceNode, &value, SchemeIndex, bOnAC) != 0)
+			if (GetSchemeDeviceValue(e, pDeviceNode, &value, SchemeIndex, bOnAC) != 0)
 			{
 				SetObject(e, *(ushort*)pDeviceNode, value);
 			}
 		}
 		return 1;
 	}
-	public static unsafe int adh(ePower_DM* e, int SchemeIndex)
+	public static unsafe int ApplySchemePolicy(ePower_DM* e, int SchemeIndex)
 	{
 		// The Windows scheme is written under the record's name (+0) and description (+128).
 		byte* record = (byte*)e + 144 + SchemeIndex * 528;
 		CurPolInUse_sName = (sbyte*)record;
 		CurPolInUse_sDesc = (sbyte*)(record + 128);
-		PwrSchemeRead(qr, SchemeIndex);
-		return PwrSchemeApply(qr, true) ? 1 : 0;
+		PwrSchemeRead(pPwrScheme, SchemeIndex);
+		return PwrSchemeApply(pPwrScheme, true) ? 1 : 0;
 	}
 	public static unsafe int* SchemeSetting(ePower_DM* e, DEVICE_NODE* pDeviceNode, int SchemeIndex, int bOnAC)
 	{
@@ -2847,7 +2847,7 @@ internal partial class Module {
 		int node = (int)((byte*)pDeviceNode - ((byte*)e + 8592)) / 16;
 		return (int*)((byte*)e + 144 + SchemeIndex * 528 + 384 + node * 8 + (bOnAC != 0 ? 0 : 4));
 	}
-	public static unsafe int adn(ePower_DM* e, DEVICE_NODE* pDeviceNode, int* bEnabled, int SchemeIndex, int bOnAC)
+	public static unsafe int GetSchemeDeviceEnabled(ePower_DM* e, DEVICE_NODE* pDeviceNode, int* bEnabled, int SchemeIndex, int bOnAC)
 	{
 		int setting = *SchemeSetting(e, pDeviceNode, SchemeIndex, bOnAC);
 		if (setting == -1)
@@ -2857,25 +2857,25 @@ internal partial class Module {
 		*bEnabled = setting;
 		return 1;
 	}
-	public static unsafe int ado(ePower_DM* e, DEVICE_NODE* pDeviceNode, int bEnabled, int SchemeIndex, int bOnAC)
+	public static unsafe int SetSchemeDeviceEnabled(ePower_DM* e, DEVICE_NODE* pDeviceNode, int bEnabled, int SchemeIndex, int bOnAC)
 	{
 		*SchemeSetting(e, pDeviceNode, SchemeIndex, bOnAC) = bEnabled;
 		return 1;
 	}
-	public static unsafe int adr(ePower_DM* e, DEVICE_NODE* pDeviceNode, uint* pValue, int SchemeIndex, int bOnAC)
+	public static unsafe int GetSchemeDeviceValue(ePower_DM* e, DEVICE_NODE* pDeviceNode, uint* pValue, int SchemeIndex, int bOnAC)
 	{
-		return adn(e, pDeviceNode, (int*)pValue, SchemeIndex, bOnAC);
+		return GetSchemeDeviceEnabled(e, pDeviceNode, (int*)pValue, SchemeIndex, bOnAC);
 	}
-	public static unsafe int ads(ePower_DM* e, DEVICE_NODE* pDeviceNode, uint Value, int SchemeIndex, int bOnAC)
+	public static unsafe int SetSchemeDeviceValue(ePower_DM* e, DEVICE_NODE* pDeviceNode, uint Value, int SchemeIndex, int bOnAC)
 	{
-		return ado(e, pDeviceNode, (int)Value, SchemeIndex, bOnAC);
+		return SetSchemeDeviceEnabled(e, pDeviceNode, (int)Value, SchemeIndex, bOnAC);
 	}
-	public static unsafe int aej(ePower_DM* e, int SchemeIndex, uint ObjectValue)
+	public static unsafe int CheckSchemeObject(ePower_DM* e, int SchemeIndex, uint ObjectValue)
 	{
 		// Object 111 is kept only for a listed scheme (+4 counts them).
 		return SchemeIndex >= 0 && SchemeIndex < *(int*)((byte*)e + 4) ? 1 : 0;
 	}
-	public static unsafe int aep(ePower_DM* e, uint Msg, uint wParam, int lParam)
+	public static unsafe int BroadcastMessage(ePower_DM* e, uint Msg, uint wParam, int lParam)
 	{
 		// Tells the other programs, HWND_BROADCAST.
 		return PostMessageA((HWND__*)0xFFFF, Msg, wParam, lParam);

@@ -45,7 +45,7 @@ namespace ePower_DMC
             AddNode(e, 7, 90, 0, 2);
 
             Module.EnumPwrSchemes(AddSchemeProc, (IntPtr)e);
-            e->nCurScheme = (int)Module.ahv(Module.qr);
+            e->nCurScheme = (int)Module.PwrSchemeGetActive(Module.pPwrScheme);
             e->bDisplaySaving = (int)ReadSetting("", "DisplaySaving", 0);
             e->bCpuFollowsScheme = (int)ReadSetting("", "CpuFollowsScheme", 0);
             e->nACScheme = (int)ReadSetting("", "ACScheme", (uint)e->nCurScheme);
@@ -100,7 +100,7 @@ namespace ePower_DMC
             fixed (byte* name = Encoding.ASCII.GetBytes(Name + "\0"))
             {
                 // 0x80000001 is HKEY_CURRENT_USER.
-                if (Module.RegEditReadDword(Module.qw, (HKEY__*)0x80000001, (sbyte*)key, (sbyte*)name, &value) != 0)
+                if (Module.RegEditReadDword(Module.pRegEdit, (HKEY__*)0x80000001, (sbyte*)key, (sbyte*)name, &value) != 0)
                     return value;
             }
             return Default;
@@ -108,7 +108,7 @@ namespace ePower_DMC
 
         public static int update_devices_info(ePower_DM* e)
         {
-            return Module.aes(e);
+            return Module.UpdateDevicesInfo(e);
         }
 
         public static int update_batteryinfo(ePower_DM* e)
@@ -119,7 +119,7 @@ namespace ePower_DMC
         public static int update_cpuspeed_info(ePower_DM* e)
         {
             uint level;
-            int result = Module.GetDeviceValue(e, Module.adx(e, 90), &level, -1, 0);
+            int result = Module.GetDeviceValue(e, Module.FindDeviceNode(e, 90), &level, -1, 0);
             e->nCpuSpeed = result != 0 ? (int)level : 0;
             return result;
         }
@@ -136,12 +136,12 @@ namespace ePower_DMC
 
         public static PwrScheme* pPowerSchemeCfg
         {
-            get { return Module.qr; }
+            get { return Module.pPwrScheme; }
         }
 
         public static uint get_current_scheme(PwrScheme* p)
         {
-            return Module.ahv(p);
+            return Module.PwrSchemeGetActive(p);
         }
 
         public static bool get_powerscheme(PwrScheme* p, int Index)
