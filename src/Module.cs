@@ -346,22 +346,22 @@ internal partial class Module {
 	{
 		int implementation = *(int*)_Right;
 		*(int*)e = implementation;
-		yt(implementation);
+		LocaleIncref(implementation);
 		return (e);
 	}
-	public static unsafe std.f* StringConstruct(std.f* e, std.f* _Right)
+	public static unsafe std.basic_string* StringConstruct(std.basic_string* e, std.basic_string* _Right)
 	{
 		*(int*)((byte*)e + 24) = 15;
 		*(int*)((byte*)e + 20) = 0;
 		*(sbyte*)((byte*)e + 4) = 0;
-		yx(e, _Right, 0, uint.MaxValue);
+		StringAssign(e, _Right, 0, uint.MaxValue);
 		return (e);
 	}
-	public static unsafe uint StringSize(std.f* e)
+	public static unsafe uint StringSize(std.basic_string* e)
 	{
 		return (uint)(*(int*)((byte*)e + 20));
 	}
-	public static unsafe sbyte* StringCStr(std.f* e)
+	public static unsafe sbyte* StringCStr(std.basic_string* e)
 	{
 		// A capacity of 16 or more means the text is on the heap at +4. Otherwise it is stored
 		// inline at +4.
@@ -371,15 +371,15 @@ internal partial class Module {
 		}
 		return (sbyte*)((byte*)e + 4);
 	}
-	public static unsafe std.w* StringValConstruct(std.w* e, std.o* _Al)
+	public static unsafe std._String_val* StringValConstruct(std._String_val* e, std.allocator_char* _Al)
 	{
 		return (e);
 	}
-	public static unsafe std.o* AllocatorConstruct(std.o* e, std.o* __unnamed000)
+	public static unsafe std.allocator_char* AllocatorConstruct(std.allocator_char* e, std.allocator_char* __unnamed000)
 	{
 		return (e);
 	}
-	public static unsafe sbyte* StringData(std.f* e)
+	public static unsafe sbyte* StringData(std.basic_string* e)
 	{
 		if (16u <= (uint)(*(int*)((byte*)e + 24)))
 		{
@@ -387,19 +387,19 @@ internal partial class Module {
 		}
 		return (sbyte*)((byte*)e + 4);
 	}
-	public static unsafe void AllocatorDeallocate(std.o* e, sbyte* _Ptr, uint __unnamed001)
+	public static unsafe void AllocatorDeallocate(std.allocator_char* e, sbyte* _Ptr, uint __unnamed001)
 	{
 		delete(_Ptr);
 	}
-	public static unsafe uint StringMaxSize(std.f* e)
+	public static unsafe uint StringMaxSize(std.basic_string* e)
 	{
 		return ((uint)(0xfffffffe));
 	}
-	public static unsafe sbyte* AllocatorAllocate(std.o* e, uint _Count)
+	public static unsafe sbyte* AllocatorAllocate(std.allocator_char* e, uint _Count)
 	{
 		return ((sbyte* )(@new(_Count)));
 	}
-	public static unsafe uint AllocatorMaxSize(std.o* e)
+	public static unsafe uint AllocatorMaxSize(std.allocator_char* e)
 	{
 		return (0xffffffff);
 	}
@@ -526,7 +526,7 @@ internal partial class Module {
 		// E_OUTOFMEMORY.
 		if (*(ushort**)src != null && copy == null)
 		{
-			aam(-2147024882);
+			AtlThrow(-2147024882);
 		}
 		return (e);
 	}
@@ -635,14 +635,14 @@ internal partial class Module {
 		*(int*)((byte*)pWinModule + 28) = 0;
 		return (CriticalSectionInit((ATL.CComCriticalSection*)((byte*)pWinModule + 4)));
 	}
-	public static unsafe ATL.cb* SimpleArrayConstruct(ATL.cb* e)
+	public static unsafe ATL.CSimpleArray* SimpleArrayConstruct(ATL.CSimpleArray* e)
 	{
 		*(void**)e = null;
 		*(int*)((byte*)e + 4) = 0;
 		*(int*)((byte*)e + 8) = 0;
 		return (e);
 	}
-	public static unsafe void SimpleArrayRemoveAll(ATL.cb* e)
+	public static unsafe void SimpleArrayRemoveAll(ATL.CSimpleArray* e)
 	{
 		void* data = *(void**)e;
 		if (null != data)
@@ -653,11 +653,11 @@ internal partial class Module {
 		*(int*)((byte*)e + 4) = 0;
 		*(int*)((byte*)e + 8) = 0;
 	}
-	public static unsafe int SimpleArrayGetSize(ATL.cb* e)
+	public static unsafe int SimpleArrayGetSize(ATL.CSimpleArray* e)
 	{
 		return (*(int*)((byte*)e + 4));
 	}
-	public static unsafe void SimpleArrayDestruct(ATL.cb* e)
+	public static unsafe void SimpleArrayDestruct(ATL.CSimpleArray* e)
 	{
 		void* data = *(void**)e;
 		if (null != data)
@@ -668,7 +668,7 @@ internal partial class Module {
 		*(int*)((byte*)e + 4) = 0;
 		*(int*)((byte*)e + 8) = 0;
 	}
-	public static unsafe ushort* SimpleArrayAt(ATL.cb* e, int nIndex)
+	public static unsafe ushort* SimpleArrayAt(ATL.CSimpleArray* e, int nIndex)
 	{
 		// An index out of range raises EXCEPTION_ARRAY_BOUNDS_EXCEEDED. There is no return value
 		// when this happens.
@@ -683,7 +683,7 @@ internal partial class Module {
 	/// A process ID of 0 means the current process. The remote buffer is 20 bytes, the size read
 	/// back by RemoteBufferReadButton.
 	/// </summary>
-	public static unsafe bv* RemoteBufferConstruct(bv* e, uint dwProcessId, uint dwDesiredAccess, uint flAllocationType, uint flProtect)
+	public static unsafe RemoteBuffer* RemoteBufferConstruct(RemoteBuffer* e, uint dwProcessId, uint dwDesiredAccess, uint flAllocationType, uint flProtect)
 	{
 		uint processId;
 		if (dwProcessId != 0)
@@ -702,7 +702,7 @@ internal partial class Module {
 		}
 		return (e);
 	}
-	public static unsafe void RemoteBufferDestruct(bv* e)
+	public static unsafe void RemoteBufferDestruct(RemoteBuffer* e)
 	{
 		void* hProcess = *(void**)e;
 		if (hProcess != null)
@@ -717,7 +717,7 @@ internal partial class Module {
 			CloseHandle(*(void**)e);
 		}
 	}
-	public static unsafe int RemoteBufferReadButton(bv* e, _TBBUTTON* data)
+	public static unsafe int RemoteBufferReadButton(RemoteBuffer* e, _TBBUTTON* data)
 	{
 		void* hProcess = *(void**)e;
 		if (hProcess != null)
@@ -730,7 +730,7 @@ internal partial class Module {
 		}
 		return 0;
 	}
-	public static unsafe _TBBUTTON* RemoteBufferGetButton(bv* e)
+	public static unsafe _TBBUTTON* RemoteBufferGetButton(RemoteBuffer* e)
 	{
 		if (null != *(void**)e)
 		{
@@ -742,7 +742,7 @@ internal partial class Module {
 		}
 		return null;
 	}
-	public static unsafe int RemoteBufferReadTrayData(bv* e, TRAYDATA* data, void* lpData)
+	public static unsafe int RemoteBufferReadTrayData(RemoteBuffer* e, TRAYDATA* data, void* lpData)
 	{
 		void* hProcess = *(void**)e;
 		int result;
@@ -769,7 +769,7 @@ internal partial class Module {
 	}
 	public static unsafe sbyte* LogicErrorWhat(std.logic_error* e)
 	{
-		return StringCStr((std.f*)((byte*)e + 12));
+		return StringCStr((std.basic_string*)((byte*)e + 12));
 	}
 	public static unsafe void CreateSetupDI()
 	{
@@ -1336,7 +1336,7 @@ internal partial class Module {
 			Sleep(60000);
 		}
 	}
-	public static unsafe void StringTidy(std.f* e)
+	public static unsafe void StringTidy(std.basic_string* e)
 	{
 		// A heap buffer is freed before the string resets to an empty inline string with capacity
 		// 15.
@@ -1348,191 +1348,191 @@ internal partial class Module {
 		*(int*)((byte*)e + 20) = 0;
 		*(sbyte*)((byte*)e + 4) = 0;
 	}
-	public static unsafe std.de.iterator* TreeEnd(std.de* e, std.de.iterator* h)
+	public static unsafe std._Tree.iterator* TreeEnd(std._Tree* e, std._Tree.iterator* h)
 	{
 		*(void**)h = *(void**)((byte*)e + 4);
 		return (h);
 	}
-	public static unsafe std.de.iterator* IteratorConstruct(std.de.iterator* e)
+	public static unsafe std._Tree.iterator* IteratorConstruct(std._Tree.iterator* e)
 	{
 		*(void**)e = null;
 		return (e);
 	}
-	public static unsafe HWND__** IteratorDeref(std.de.iterator* e)
+	public static unsafe HWND__** IteratorDeref(std._Tree.iterator* e)
 	{
 		return (HWND__**)(*(byte**)e + 12);
 	}
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static unsafe bool ConstIteratorNotEqual(std.de.const_iterator* e, std.de.const_iterator* _Right)
+	public static unsafe bool ConstIteratorNotEqual(std._Tree.const_iterator* e, std._Tree.const_iterator* _Right)
 	{
 		return *(void**)e != *(void**)_Right;
 	}
-	public static unsafe std.f* StringAssign(std.f* e, sbyte* _Ptr)
+	public static unsafe std.basic_string* StringAssign(std.basic_string* e, sbyte* _Ptr)
 	{
 		uint _Count = strlen(_Ptr);
-		return (yx(e, _Ptr, _Count));
+		return (StringAssign(e, _Ptr, _Count));
 	}
-	public static unsafe sbyte* NodeIsNil(std.dj._Node* _Pnode)
+	public static unsafe sbyte* NodeIsNil(std._Tree_nod._Node* _Pnode)
 	{
 		return (sbyte*)((byte*)_Pnode + 17);
 	}
-	public static unsafe HWND__** NodeValue(std.dj._Node* _Pnode)
+	public static unsafe HWND__** NodeValue(std._Tree_nod._Node* _Pnode)
 	{
 		return (HWND__**)((byte*)_Pnode + 12);
 	}
-	public static unsafe std.dj._Node** NodeLeft(std.dj._Node* _Pnode)
+	public static unsafe std._Tree_nod._Node** NodeLeft(std._Tree_nod._Node* _Pnode)
 	{
-		return ((std.dj._Node**)_Pnode);
+		return ((std._Tree_nod._Node**)_Pnode);
 	}
-	public static unsafe std.dj._Node** NodeRight(std.dj._Node* _Pnode)
+	public static unsafe std._Tree_nod._Node** NodeRight(std._Tree_nod._Node* _Pnode)
 	{
-		return (std.dj._Node**)((byte*)_Pnode + 8);
+		return (std._Tree_nod._Node**)((byte*)_Pnode + 8);
 	}
-	public static unsafe void TreeErase(std.de* e, std.dj._Node* _Rootnode)
+	public static unsafe void TreeErase(std._Tree* e, std._Tree_nod._Node* _Rootnode)
 	{
-		std.dj._Node* _Pnode = _Rootnode;
+		std._Tree_nod._Node* _Pnode = _Rootnode;
 		// Byte +17 marks the sentinel node. The left spine is walked iteratively while each right
 		// subtree is erased recursively.
 		if (*(sbyte*)((byte*)_Rootnode + 17) == 0)
 		{
 			do
 			{
-				TreeErase(e, *(std.dj._Node**)((byte*)_Pnode + 8));
-				_Pnode = *(std.dj._Node**)_Pnode;
+				TreeErase(e, *(std._Tree_nod._Node**)((byte*)_Pnode + 8));
+				_Pnode = *(std._Tree_nod._Node**)_Pnode;
 				delete(_Rootnode);
 				_Rootnode = _Pnode;
 			}
 			while (*(sbyte*)((byte*)_Pnode + 17) == 0);
 		}
 	}
-	public static unsafe std.dj._Node** TreeLeftmost(std.de* e)
+	public static unsafe std._Tree_nod._Node** TreeLeftmost(std._Tree* e)
 	{
-		return (std.dj._Node**)(*(byte**)((byte*)e + 4));
+		return (std._Tree_nod._Node**)(*(byte**)((byte*)e + 4));
 	}
-	public static unsafe std.dj._Node** TreeRightmost(std.de* e)
+	public static unsafe std._Tree_nod._Node** TreeRightmost(std._Tree* e)
 	{
-		return (std.dj._Node**)(*(byte**)((byte*)e + 4) + 8);
+		return (std._Tree_nod._Node**)(*(byte**)((byte*)e + 4) + 8);
 	}
-	public static unsafe std.dj._Node** TreeRoot(std.de* e)
+	public static unsafe std._Tree_nod._Node** TreeRoot(std._Tree* e)
 	{
-		return (std.dj._Node**)(*(byte**)((byte*)e + 4) + 4);
+		return (std._Tree_nod._Node**)(*(byte**)((byte*)e + 4) + 4);
 	}
 	public static unsafe HWND__** KeyOf(HWND__** _Val)
 	{
 		return (_Val);
 	}
-	public static unsafe std.dh* NodeAllocatorConstruct(std.dh* e)
+	public static unsafe std.allocator_HWND* NodeAllocatorConstruct(std.allocator_HWND* e)
 	{
 		return (e);
 	}
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static unsafe bool HandleLess(std.di* e, HWND__** _Left, HWND__** _Right)
+	public static unsafe bool HandleLess(std.less* e, HWND__** _Left, HWND__** _Right)
 	{
 		return (uint)(*(int *)_Left) < (uint)(*(int *)_Right);
 	}
-	public static unsafe std.de.iterator* IteratorConstruct(std.de.iterator* e, std.dj._Node* _Pnode)
+	public static unsafe std._Tree.iterator* IteratorConstruct(std._Tree.iterator* e, std._Tree_nod._Node* _Pnode)
 	{
-		*(std.dj._Node**)e = _Pnode;
+		*(std._Tree_nod._Node**)e = _Pnode;
 		return (e);
 	}
-	public static unsafe std.de.iterator* IteratorIncrement(std.de.iterator* e)
+	public static unsafe std._Tree.iterator* IteratorIncrement(std._Tree.iterator* e)
 	{
-		ahb((std.de.const_iterator *)e);
+		ConstIteratorInc((std._Tree.const_iterator *)e);
 		return (e);
 	}
-	public static unsafe std.de.iterator* IteratorDecrement(std.de.iterator* e)
+	public static unsafe std._Tree.iterator* IteratorDecrement(std._Tree.iterator* e)
 	{
-		aha((std.de.const_iterator *)e);
+		ConstIteratorDec((std._Tree.const_iterator *)e);
 		return (e);
 	}
-	public static unsafe std.de.const_iterator* ConstIteratorConstruct(std.de.const_iterator* e)
+	public static unsafe std._Tree.const_iterator* ConstIteratorConstruct(std._Tree.const_iterator* e)
 	{
 		*(void**)e = null;
 		return (e);
 	}
-	public static unsafe HWND__** ConstIteratorDeref(std.de.const_iterator* e)
+	public static unsafe HWND__** ConstIteratorDeref(std._Tree.const_iterator* e)
 	{
 		return (HWND__**)(*(byte**)e + 12);
 	}
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static unsafe bool ConstIteratorEqual(std.de.const_iterator* e, std.de.const_iterator* _Right)
+	public static unsafe bool ConstIteratorEqual(std._Tree.const_iterator* e, std._Tree.const_iterator* _Right)
 	{
 		return *(void**)e == *(void**)_Right;
 	}
-	public static unsafe std.dj._Node* ConstIteratorNode(std.de.const_iterator* e)
+	public static unsafe std._Tree_nod._Node* ConstIteratorNode(std._Tree.const_iterator* e)
 	{
-		return *(std.dj._Node**)e;
+		return *(std._Tree_nod._Node**)e;
 	}
-	public static unsafe std.f* StringConstruct(std.f* e, sbyte* _Ptr)
+	public static unsafe std.basic_string* StringConstruct(std.basic_string* e, sbyte* _Ptr)
 	{
 		*(int*)((byte*)e + 24) = 15;
 		*(int*)((byte*)e + 20) = 0;
 		*(sbyte*)((byte*)e + 4) = 0;
 		uint _Count = strlen(_Ptr);
-		yx(e, _Ptr, _Count);
+		StringAssign(e, _Ptr, _Count);
 		return (e);
 	}
-	public static unsafe sbyte* NodeColor(std.dj._Node* _Pnode)
+	public static unsafe sbyte* NodeColor(std._Tree_nod._Node* _Pnode)
 	{
 		return (sbyte*)((byte*)_Pnode + 16);
 	}
-	public static unsafe std.dj._Node** NodeParent(std.dj._Node* _Pnode)
+	public static unsafe std._Tree_nod._Node** NodeParent(std._Tree_nod._Node* _Pnode)
 	{
-		return (std.dj._Node**)((byte*)_Pnode + 4);
+		return (std._Tree_nod._Node**)((byte*)_Pnode + 4);
 	}
-	public static unsafe HWND__** NodeMyval(std.dj._Node* _Pnode)
+	public static unsafe HWND__** NodeMyval(std._Tree_nod._Node* _Pnode)
 	{
 		return (HWND__**)((byte*)_Pnode + 12);
 	}
-	public static unsafe uint TreeMaxSize(std.de* e)
+	public static unsafe uint TreeMaxSize(std._Tree* e)
 	{
 		return (0x3fffffff);
 	}
-	public static unsafe std.de.iterator* TreeLowerBound(std.de* e, std.de.iterator* h, HWND__** _Keyval)
+	public static unsafe std._Tree.iterator* TreeLowerBound(std._Tree* e, std._Tree.iterator* h, HWND__** _Keyval)
 	{
-		*(int*)h = (int)agt(e, _Keyval);
+		*(int*)h = (int)TreeLbound(e, _Keyval);
 		return (h);
 	}
-	public static unsafe std.de.iterator* TreeUpperBound(std.de* e, std.de.iterator* h, HWND__** _Keyval)
+	public static unsafe std._Tree.iterator* TreeUpperBound(std._Tree* e, std._Tree.iterator* h, HWND__** _Keyval)
 	{
-		*(int*)h = (int)agw(e, _Keyval);
+		*(int*)h = (int)TreeUbound(e, _Keyval);
 		return (h);
 	}
-	public static unsafe std.dm* TreeValConstruct(std.dm* e, std.di* _Parg, std.dh* _Al)
+	public static unsafe std._Tree_val* TreeValConstruct(std._Tree_val* e, std.less* _Parg, std.allocator_HWND* _Al)
 	{
 		return (e);
 	}
-	public static unsafe std.dh* NodeAllocatorConstruct(std.dh* e, std.dh* __unnamed000)
+	public static unsafe std.allocator_HWND* NodeAllocatorConstruct(std.allocator_HWND* e, std.allocator_HWND* __unnamed000)
 	{
 		return (e);
 	}
-	public static unsafe void NodeDeallocate(std.dn* e, std.dj._Node* _Ptr, uint __unnamed001)
+	public static unsafe void NodeDeallocate(std.allocator_Node* e, std._Tree_nod._Node* _Ptr, uint __unnamed001)
 	{
 		delete(_Ptr);
 	}
-	public static unsafe void NodeDestroy(std.dn* e, std.dj._Node* _Ptr)
+	public static unsafe void NodeDestroy(std.allocator_Node* e, std._Tree_nod._Node* _Ptr)
 	{
 	}
-	public static unsafe void NodePtrDestroy(std.dp* e, std.dj._Node** _Ptr)
+	public static unsafe void NodePtrDestroy(std.allocator_Nodeptr* e, std._Tree_nod._Node** _Ptr)
 	{
 	}
-	public static unsafe std.de.const_iterator* ConstIteratorConstruct(std.de.const_iterator* e, std.dj._Node* _Pnode)
+	public static unsafe std._Tree.const_iterator* ConstIteratorConstruct(std._Tree.const_iterator* e, std._Tree_nod._Node* _Pnode)
 	{
-		*(std.dj._Node**)e = _Pnode;
+		*(std._Tree_nod._Node**)e = _Pnode;
 		return (e);
 	}
-	public static unsafe std.de.const_iterator* ConstIteratorIncrement(std.de.const_iterator* e)
+	public static unsafe std._Tree.const_iterator* ConstIteratorIncrement(std._Tree.const_iterator* e)
 	{
-		ahb(e);
+		ConstIteratorInc(e);
 		return (e);
 	}
-	public static unsafe std.de.const_iterator* ConstIteratorDecrement(std.de.const_iterator* e)
+	public static unsafe std._Tree.const_iterator* ConstIteratorDecrement(std._Tree.const_iterator* e)
 	{
-		aha(e);
+		ConstIteratorDec(e);
 		return (e);
 	}
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static unsafe bool StringInside(std.f* e, sbyte* _Ptr)
+	public static unsafe bool StringInside(std.basic_string* e, sbyte* _Ptr)
 	{
 		byte* buffer = (byte*)e + 4;
 		byte* start = 16u <= (uint)(*(int*)((byte*)e + 24))
@@ -1550,55 +1550,55 @@ internal partial class Module {
 		}
 		return true;
 	}
-	public static unsafe std.o* AllocatorConstruct(std.o* e)
+	public static unsafe std.allocator_char* AllocatorConstruct(std.allocator_char* e)
 	{
 		return (e);
 	}
-	public static unsafe std.dq* TreeNodConstruct(std.dq* e, std.di* _Parg, std.dh* _Al)
+	public static unsafe std._Tree_ptr* TreePtrConstruct(std._Tree_ptr* e, std.less* _Parg, std.allocator_HWND* _Al)
 	{
 		return (e);
 	}
-	public static unsafe uint NodeAllocatorMaxSize(std.dh* e)
+	public static unsafe uint NodeAllocatorMaxSize(std.allocator_HWND* e)
 	{
 		return (0x3fffffff);
 	}
-	public static unsafe std.dj._Node* NodeAllocate(std.dn* e, uint _Count)
+	public static unsafe std._Tree_nod._Node* NodeAllocate(std.allocator_Node* e, uint _Count)
 	{
-		return ((std.dj._Node* )(@new((uint)(_Count * 20))));
+		return ((std._Tree_nod._Node* )(@new((uint)(_Count * 20))));
 	}
-	public static unsafe std.dj._Node* NodeConstruct(std.dj._Node* e, std.dj._Node* _Larg, std.dj._Node* _Parg, std.dj._Node* _Rarg, HWND__** _Val, sbyte _Carg)
+	public static unsafe std._Tree_nod._Node* NodeConstruct(std._Tree_nod._Node* e, std._Tree_nod._Node* _Larg, std._Tree_nod._Node* _Parg, std._Tree_nod._Node* _Rarg, HWND__** _Val, sbyte _Carg)
 	{
-		*(std.dj._Node**)e = _Larg;
-		*(std.dj._Node**)((byte*)e + 4) = _Parg;
-		*(std.dj._Node**)((byte*)e + 8) = _Rarg;
+		*(std._Tree_nod._Node**)e = _Larg;
+		*(std._Tree_nod._Node**)((byte*)e + 4) = _Parg;
+		*(std._Tree_nod._Node**)((byte*)e + 8) = _Rarg;
 		*(int*)((byte*)e + 12) = *(int*)_Val;
 		*(sbyte*)((byte*)e + 16) = _Carg;
 		*(sbyte*)((byte*)e + 17) = 0;
 		return (e);
 	}
-	public static unsafe std.dj._Node** TreeRootRef(std.de* e)
+	public static unsafe std._Tree_nod._Node** TreeRootRef(std._Tree* e)
 	{
-		return (std.dj._Node**)(*(byte**)((byte*)e + 4) + 4);
+		return (std._Tree_nod._Node**)(*(byte**)((byte*)e + 4) + 4);
 	}
-	public static unsafe std.dj* TreeConstruct(std.dj* e, std.di* _Parg, std.dh* _Al)
+	public static unsafe std._Tree_nod* TreeNodConstruct(std._Tree_nod* e, std.less* _Parg, std.allocator_HWND* _Al)
 	{
 		return (e);
 	}
-	public static unsafe void NodePtrConstruct(std.dp* e, std.dj._Node** _Ptr, std.dj._Node** _Val)
+	public static unsafe void NodePtrConstruct(std.allocator_Nodeptr* e, std._Tree_nod._Node** _Ptr, std._Tree_nod._Node** _Val)
 	{
 		if (null != _Ptr)
 		{
 			*(int*)_Ptr = *(int*)_Val;
 		}
 	}
-	public static unsafe std.dr* TreeTraitsConstruct(std.dr* e, std.di _Parg)
+	public static unsafe std._Tset_traits* TreeTraitsConstruct(std._Tset_traits* e, std.less _Parg)
 	{
 		return (e);
 	}
-	public static unsafe void IteratorDistance(std.de.iterator _First, std.de.iterator _Last, uint* _Off)
+	public static unsafe void IteratorDistance(std._Tree.iterator _First, std._Tree.iterator _Last, uint* _Off)
 	{
 		std.bidirectional_iterator_tag bidirectional_iterator_tag = default(std.bidirectional_iterator_tag);
-		ahp(_First, _Last, _Off, bidirectional_iterator_tag);
+		Distance(_First, _Last, _Off, bidirectional_iterator_tag);
 	}
 	public static unsafe void CharSwap(sbyte* _Left, sbyte* _Right)
 	{
@@ -1606,32 +1606,32 @@ internal partial class Module {
 		*_Left = *_Right;
 		*_Right = _Tmp;
 	}
-	public static unsafe void DestroyNode(std.dj._Node* _Ptr)
+	public static unsafe void DestroyNode(std._Tree_nod._Node* _Ptr)
 	{
 	}
-	public static unsafe void DestroyNodePtr(std.dj._Node** _Ptr)
+	public static unsafe void DestroyNodePtr(std._Tree_nod._Node** _Ptr)
 	{
 	}
-	public static unsafe std.dp* NodePtrAllocatorConstruct(std.dp* e, std.dh* __unnamed000)
-	{
-		return (e);
-	}
-	public static unsafe std.dj._Node* AllocateNodes(uint _Count, std.dj._Node* __unnamed001)
-	{
-		return ((std.dj._Node* )(@new((uint)(_Count * 20))));
-	}
-	public static unsafe std.dn* NodeAllocatorCopy(std.dn* e, std.dh* __unnamed000)
+	public static unsafe std.allocator_Nodeptr* NodePtrAllocatorConstruct(std.allocator_Nodeptr* e, std.allocator_HWND* __unnamed000)
 	{
 		return (e);
 	}
-	public static unsafe void ConstructNodePtr(std.dj._Node** _Ptr, std.dj._Node** _Val)
+	public static unsafe std._Tree_nod._Node* AllocateNodes(uint _Count, std._Tree_nod._Node* __unnamed001)
+	{
+		return ((std._Tree_nod._Node* )(@new((uint)(_Count * 20))));
+	}
+	public static unsafe std.allocator_Node* NodeAllocatorCopy(std.allocator_Node* e, std.allocator_HWND* __unnamed000)
+	{
+		return (e);
+	}
+	public static unsafe void ConstructNodePtr(std._Tree_nod._Node** _Ptr, std._Tree_nod._Node** _Val)
 	{
 		if (null != _Ptr)
 		{
 			*(int*)_Ptr = *(int*)_Val;
 		}
 	}
-	public static unsafe std.bidirectional_iterator_tag* IteratorCategory(std.bidirectional_iterator_tag* e, std.de.iterator* __unnamed000)
+	public static unsafe std.bidirectional_iterator_tag* IteratorCategory(std.bidirectional_iterator_tag* e, std._Tree.iterator* __unnamed000)
 	{
 		return (e);
 	}
@@ -2057,7 +2057,7 @@ internal partial class Module {
 		// Win32 error codes above zero become HRESULTs. For example, error 5 becomes 0x80070005.
 		// Zero and values that are already negative pass through unchanged.
 		uint hr = ((int)lastError <= 0) ? lastError : ((lastError & 0xFFFF) | 0x80070000);
-		aam((int)hr);
+		AtlThrow((int)hr);
 	}
 	public static unsafe void InitWin9xThunk(void** ppThunk, void* pfnWin9x, void* pfnNT)
 	{
@@ -2121,12 +2121,12 @@ internal partial class Module {
 		}
 		return 0;
 	}
-	public static unsafe ATL._ATL_SAFE_ALLOCA_IMPL.ah* SafeAllocaManagerConstruct(ATL._ATL_SAFE_ALLOCA_IMPL.ah* e)
+	public static unsafe ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager* SafeAllocaManagerConstruct(ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager* e)
 	{
 		*(void**)e = null;
 		return (e);
 	}
-	public static unsafe void* SafeAllocaAllocate(ATL._ATL_SAFE_ALLOCA_IMPL.ah* e, uint nRequestedSize)
+	public static unsafe void* SafeAllocaAllocate(ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager* e, uint nRequestedSize)
 	{
 		// Each block has an 8-byte header that links it to the previous one, and the caller gets
 		// the address just past the header.
@@ -2139,23 +2139,23 @@ internal partial class Module {
 		*(void**)e = node;
 		return node + 8;
 	}
-	public static unsafe ATL.al* TempBufferConstruct(ATL.al* e)
+	public static unsafe ATL.CTempBuffer* TempBufferConstruct(ATL.CTempBuffer* e)
 	{
 		*(void**)e = null;
 		return (e);
 	}
-	public static unsafe void TempBufferDestruct(ATL.al* e)
+	public static unsafe void TempBufferDestruct(ATL.CTempBuffer* e)
 	{
 		if (*(byte**)e != (byte*)e + 4)
 		{
 			TempBufferFreeHeap(e);
 		}
 	}
-	public static unsafe sbyte* TempBufferGet(ATL.al* e)
+	public static unsafe sbyte* TempBufferGet(ATL.CTempBuffer* e)
 	{
 		return *(sbyte**)e;
 	}
-	public static unsafe sbyte* TempBufferAllocate(ATL.al* e, uint nElements)
+	public static unsafe sbyte* TempBufferAllocate(ATL.CTempBuffer* e, uint nElements)
 	{
 		// Requests up to 128 bytes use the inline buffer at +4. Larger ones use the heap, and the
 		// destructor frees only a pointer that is not inline.
@@ -2169,7 +2169,7 @@ internal partial class Module {
 		}
 		return *(sbyte**)e;
 	}
-	public static unsafe void ConversionBufferDestruct(ATL.ec* e)
+	public static unsafe void ConversionBufferDestruct(ATL.CW2AEX* e)
 	{
 		sbyte* pBuffer = *(sbyte**)e;
 
@@ -2178,11 +2178,11 @@ internal partial class Module {
 			free(pBuffer);
 		}
 	}
-	public static unsafe sbyte* ConversionBufferGet(ATL.ec* e)
+	public static unsafe sbyte* ConversionBufferGet(ATL.CW2AEX* e)
 	{
 		return *(sbyte**)e;
 	}
-	public static unsafe sbyte* TempBufferAllocateBytes(ATL.al* e, uint nBytes)
+	public static unsafe sbyte* TempBufferAllocateBytes(ATL.CTempBuffer* e, uint nBytes)
 	{
 		if (nBytes > 128)
 		{
@@ -2194,11 +2194,11 @@ internal partial class Module {
 		}
 		return *(sbyte**)e;
 	}
-	public static unsafe void TempBufferFreeHeap(ATL.al* e)
+	public static unsafe void TempBufferFreeHeap(ATL.CTempBuffer* e)
 	{
 		free(*(void**)e);
 	}
-	public static unsafe void ConversionBufferInit(ATL.ec* e, ushort* psz, uint nCodePage)
+	public static unsafe void ConversionBufferInit(ATL.CW2AEX* e, ushort* psz, uint nCodePage)
 	{
 		if (null == psz)
 		{
@@ -2217,7 +2217,7 @@ internal partial class Module {
 			*(sbyte**)e = buffer;
 			if (null == buffer)
 			{
-				aam(-2147024882);
+				AtlThrow(-2147024882);
 			}
 		}
 		if (WideCharToMultiByte(nCodePage, 0, psz, num, *(sbyte**)e, num2, null, null) == 0)
@@ -2225,16 +2225,16 @@ internal partial class Module {
 			AtlThrowLastWin32();
 		}
 	}
-	public static unsafe void* BufferNodeGetData(ATL._ATL_SAFE_ALLOCA_IMPL.ah.CAtlSafeAllocBufferNode* e)
+	public static unsafe void* BufferNodeGetData(ATL._ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode* e)
 	{
 		return (byte*)e + 8;
 	}
-	public static unsafe void TempBufferAllocateHeap(ATL.al* e, uint nBytes)
+	public static unsafe void TempBufferAllocateHeap(ATL.CTempBuffer* e, uint nBytes)
 	{
 		sbyte* buffer = (sbyte*)malloc(nBytes);
 		if (null == buffer)
 		{
-			aam(-2147024882);
+			AtlThrow(-2147024882);
 		}
 		*(sbyte**)e = buffer;
 	}

@@ -13,25 +13,26 @@ namespace std
 	public struct logic_error { }
 	public struct d { }
 	[StructLayout(LayoutKind.Sequential, Size = 28)]
-	public struct f { }
-	public struct w { }
-	public struct o { }
-	public struct de
+	public struct basic_string { }
+	public struct _String_val { }
+	public struct allocator_char { }
+	// The std::set<HWND> tree and its parts.
+	public struct _Tree
 	{
 		public unsafe struct iterator { public void* _Ptr; }
 		public unsafe struct const_iterator { public void* _Ptr; }
 	}
-	public struct dh { }
-	public struct di { }
-	public struct dj
+	public struct allocator_HWND { }
+	public struct less { }
+	public struct _Tree_nod
 	{
 		public struct _Node { }
 	}
-	public struct dm { }
-	public struct dn { }
-	public struct dp { }
-	public struct dq { }
-	public struct dr { }
+	public struct _Tree_val { }
+	public struct allocator_Node { }
+	public struct allocator_Nodeptr { }
+	public struct _Tree_ptr { }
+	public struct _Tset_traits { }
 	public struct bidirectional_iterator_tag { }
 }
 
@@ -45,12 +46,12 @@ namespace ATL
 	public struct CHandle { }
 	public struct CRegKey { }
 	public struct _ATL_WIN_MODULE70 { }
-	public struct al { }
-	public struct cb { }
-	public struct ec { }
+	public struct CTempBuffer { }
+	public struct CSimpleArray { }
+	public struct CW2AEX { }
 	namespace _ATL_SAFE_ALLOCA_IMPL
 	{
-		public struct ah
+		public struct CAtlSafeAllocBufferManager
 		{
 			public struct CAtlSafeAllocBufferNode { }
 		}
@@ -121,7 +122,7 @@ public struct CSetupDI { }
 public struct CRegEdit { }
 public struct EventSink { }
 public struct SchemeSink { }
-public struct bv { }
+public struct RemoteBuffer { }
 [StructLayout(LayoutKind.Sequential, Size = 20)]
 public struct Battery { }
 [StructLayout(LayoutKind.Sequential, Size = 64)]

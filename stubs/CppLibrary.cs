@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 
 internal partial class Module {
 	// std::string::assign(const char*, count). memmove keeps a source inside the string intact.
-	public static unsafe std.f* yx(std.f* e, sbyte* _Ptr, uint _Count)
+	public static unsafe std.basic_string* StringAssign(std.basic_string* e, sbyte* _Ptr, uint _Count)
 	{
 		if ((uint)(*(int*)((byte*)e + 24)) < _Count)
 		{
@@ -26,24 +26,24 @@ internal partial class Module {
 		return (e);
 	}
 	// std::string::assign(const string&, offset, count).
-	public static unsafe std.f* yx(std.f* e, std.f* _Right, uint _Roff, uint _Count)
+	public static unsafe std.basic_string* StringAssign(std.basic_string* e, std.basic_string* _Right, uint _Roff, uint _Count)
 	{
 		uint size = StringSize(_Right);
 		if (size < _Roff)
 		{
 			throw new ArgumentOutOfRangeException("_Roff");
 		}
-		return yx(e, StringCStr(_Right) + _Roff, Math.Min(_Count, size - _Roff));
+		return StringAssign(e, StringCStr(_Right) + _Roff, Math.Min(_Count, size - _Roff));
 	}
 	// std::locale::_Locimp::_Incref: its reference count is at +4.
-	public static unsafe void yt(int implementation)
+	public static unsafe void LocaleIncref(int implementation)
 	{
 		System.Threading.Interlocked.Increment(ref *(int*)((byte*)implementation + 4));
 	}
 	// The tree iterator's ++: the next node in order.
-	public static unsafe void ahb(std.de.const_iterator* e)
+	public static unsafe void ConstIteratorInc(std._Tree.const_iterator* e)
 	{
-		std.dj._Node* node = ConstIteratorNode(e);
+		std._Tree_nod._Node* node = ConstIteratorNode(e);
 		if (*NodeIsNil(node) != 0)
 		{
 			return;
@@ -58,19 +58,19 @@ internal partial class Module {
 		}
 		else
 		{
-			std.dj._Node* parent;
+			std._Tree_nod._Node* parent;
 			while (*NodeIsNil(parent = *NodeParent(node)) == 0 && node == *NodeRight(parent))
 			{
 				node = parent;
 			}
 			node = parent;
 		}
-		*(std.dj._Node**)e = node;
+		*(std._Tree_nod._Node**)e = node;
 	}
 	// The tree iterator's --: the previous node; from end(), the rightmost one.
-	public static unsafe void aha(std.de.const_iterator* e)
+	public static unsafe void ConstIteratorDec(std._Tree.const_iterator* e)
 	{
-		std.dj._Node* node = ConstIteratorNode(e);
+		std._Tree_nod._Node* node = ConstIteratorNode(e);
 		if (*NodeIsNil(node) != 0)
 		{
 			node = *NodeRight(node);
@@ -85,7 +85,7 @@ internal partial class Module {
 		}
 		else
 		{
-			std.dj._Node* parent;
+			std._Tree_nod._Node* parent;
 			while (*NodeIsNil(parent = *NodeParent(node)) == 0 && node == *NodeLeft(parent))
 			{
 				node = parent;
@@ -95,13 +95,13 @@ internal partial class Module {
 				node = parent;
 			}
 		}
-		*(std.dj._Node**)e = node;
+		*(std._Tree_nod._Node**)e = node;
 	}
 	// The tree's lower bound: the first node whose key is not less than the key, else the head.
-	public static unsafe std.dj._Node* agt(std.de* e, HWND__** _Keyval)
+	public static unsafe std._Tree_nod._Node* TreeLbound(std._Tree* e, HWND__** _Keyval)
 	{
-		std.dj._Node* node = *TreeRoot(e);
-		std.dj._Node* where = *(std.dj._Node**)((byte*)e + 4);
+		std._Tree_nod._Node* node = *TreeRoot(e);
+		std._Tree_nod._Node* where = *(std._Tree_nod._Node**)((byte*)e + 4);
 		while (*NodeIsNil(node) == 0)
 		{
 			if (HandleLess(null, NodeValue(node), _Keyval))
@@ -117,10 +117,10 @@ internal partial class Module {
 		return where;
 	}
 	// The tree's upper bound: the first node whose key is greater than the key, else the head.
-	public static unsafe std.dj._Node* agw(std.de* e, HWND__** _Keyval)
+	public static unsafe std._Tree_nod._Node* TreeUbound(std._Tree* e, HWND__** _Keyval)
 	{
-		std.dj._Node* node = *TreeRoot(e);
-		std.dj._Node* where = *(std.dj._Node**)((byte*)e + 4);
+		std._Tree_nod._Node* node = *TreeRoot(e);
+		std._Tree_nod._Node* where = *(std._Tree_nod._Node**)((byte*)e + 4);
 		while (*NodeIsNil(node) == 0)
 		{
 			if (HandleLess(null, _Keyval, NodeValue(node)))
@@ -136,7 +136,7 @@ internal partial class Module {
 		return where;
 	}
 	// std::_Distance for bidirectional iterators: adds the steps from _First to _Last.
-	public static unsafe void ahp(std.de.iterator _First, std.de.iterator _Last, uint* _Off, std.bidirectional_iterator_tag __unnamed003)
+	public static unsafe void Distance(std._Tree.iterator _First, std._Tree.iterator _Last, uint* _Off, std.bidirectional_iterator_tag __unnamed003)
 	{
 		for (; _First._Ptr != _Last._Ptr; IteratorIncrement(&_First))
 		{
@@ -144,7 +144,7 @@ internal partial class Module {
 		}
 	}
 	// ATL's AtlThrow: raises the HRESULT.
-	public static void aam(int hr)
+	public static void AtlThrow(int hr)
 	{
 		throw new COMException(null, hr);
 	}
