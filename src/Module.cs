@@ -393,7 +393,7 @@ internal partial class Module {
 	}
 	public static unsafe uint StringMaxSize(std.basic_string* e)
 	{
-		return ((uint)(0xfffffffe));
+		return (0xfffffffe);
 	}
 	public static unsafe sbyte* AllocatorAllocate(std.allocator_char* e, uint _Count)
 	{
@@ -1255,7 +1255,7 @@ internal partial class Module {
 			{
 				return 31;
 			}
-			*(int*)((byte*)e + SchemeIndex * 528 + 668) = (int)ObjectValue;
+			*(int*)((byte*)e + SchemeIndex * ePower_DM.RecordSize + 668) = (int)ObjectValue;
 			break;
 		default:
 			// The codes used are 0 for success, 31 when the device call fails and 55 for an
@@ -1564,7 +1564,7 @@ internal partial class Module {
 	}
 	public static unsafe std._Tree_nod._Node* NodeAllocate(std.allocator_Node* e, uint _Count)
 	{
-		return ((std._Tree_nod._Node* )(@new((uint)(_Count * 20))));
+		return ((std._Tree_nod._Node* )(@new(_Count * 20)));
 	}
 	public static unsafe std._Tree_nod._Node* NodeConstruct(std._Tree_nod._Node* e, std._Tree_nod._Node* _Larg, std._Tree_nod._Node* _Parg, std._Tree_nod._Node* _Rarg, HWND__** _Val, sbyte _Carg)
 	{
@@ -1618,7 +1618,7 @@ internal partial class Module {
 	}
 	public static unsafe std._Tree_nod._Node* AllocateNodes(uint _Count, std._Tree_nod._Node* __unnamed001)
 	{
-		return ((std._Tree_nod._Node* )(@new((uint)(_Count * 20))));
+		return ((std._Tree_nod._Node* )(@new(_Count * 20)));
 	}
 	public static unsafe std.allocator_Node* NodeAllocatorCopy(std.allocator_Node* e, std.allocator_HWND* __unnamed000)
 	{
@@ -2360,7 +2360,7 @@ internal partial class Module {
 		{
 			delete(e);
 		}
-		return (void*)e;
+		return e;
 	}
 	public static unsafe ushort** BstrDataWide(_bstr_t.Data_t* e)
 	{
@@ -2535,7 +2535,7 @@ internal partial class Module {
 	public static unsafe DEVICE_NODE* FindDeviceNode(ePower_DM* e, ushort EpmObject)
 	{
 		// The device table: 8 nodes of 16 bytes after the 16 scheme records, at +8592.
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < ePower_DM.NumOfNode; i++)
 		{
 			DEVICE_NODE* pDeviceNode = (DEVICE_NODE*)((byte*)e + 8592 + i * 16);
 			if (*(ushort*)pDeviceNode == EpmObject)
@@ -2821,7 +2821,7 @@ internal partial class Module {
 	{
 		// Every device setting of the scheme for the present source; unset ones are skipped.
 		int bOnAC = *(int*)((byte*)e + 36);
-		for (int i = 0; i < 8; i++)
+		for (int i = 0; i < ePower_DM.NumOfNode; i++)
 		{
 			DEVICE_NODE* pDeviceNode = (DEVICE_NODE*)((byte*)e + 8592 + i * 16);
 			uint value;
@@ -2835,9 +2835,9 @@ internal partial class Module {
 	public static unsafe int ApplySchemePolicy(ePower_DM* e, int SchemeIndex)
 	{
 		// The Windows scheme is written under the record's name (+0) and description (+128).
-		byte* record = (byte*)e + 144 + SchemeIndex * 528;
+		byte* record = (byte*)e + 144 + SchemeIndex * ePower_DM.RecordSize;
 		CurPolInUse_sName = (sbyte*)record;
-		CurPolInUse_sDesc = (sbyte*)(record + 128);
+		CurPolInUse_sDesc = (sbyte*)(record + ePower_DM.Desc);
 		PwrSchemeRead(pPwrScheme, SchemeIndex);
 		return PwrSchemeApply(pPwrScheme, true) ? 1 : 0;
 	}
@@ -2845,7 +2845,7 @@ internal partial class Module {
 	{
 		// A record keeps 8 bytes a device node from +384: AC, then DC. -1 means unset.
 		int node = (int)((byte*)pDeviceNode - ((byte*)e + 8592)) / 16;
-		return (int*)((byte*)e + 144 + SchemeIndex * 528 + 384 + node * 8 + (bOnAC != 0 ? 0 : 4));
+		return (int*)((byte*)e + 144 + SchemeIndex * ePower_DM.RecordSize + ePower_DM.Settings + node * 8 + (bOnAC != 0 ? 0 : 4));
 	}
 	public static unsafe int GetSchemeDeviceEnabled(ePower_DM* e, DEVICE_NODE* pDeviceNode, int* bEnabled, int SchemeIndex, int bOnAC)
 	{

@@ -673,7 +673,7 @@ namespace ePower_DMC
             }    
             
             // A return of 0 means there is no timer long enough to derive a value from.
-            return (int)0;
+            return 0;
         }        
 
 
