@@ -1739,9 +1739,9 @@ internal partial class Module {
 	public static unsafe bool PwrSchemeSetMonitorTimer(PwrScheme* e, uint Timer)
 	{
 		// Minutes times 60, written to both copies of the field. An overflow wraps silently.
-		uint num = Timer * 60;
-		*(int*)((byte*)e + 64) = (int)num;
-		*(int*)((byte*)e + 68) = (int)num;
+		uint seconds = Timer * 60;
+		*(int*)((byte*)e + 64) = (int)seconds;
+		*(int*)((byte*)e + 68) = (int)seconds;
 		return true;
 	}
 	public static unsafe uint PwrSchemeGetHardDiskTimer(PwrScheme* e)
@@ -1753,9 +1753,9 @@ internal partial class Module {
 	{
 		// Same conversion from minutes to seconds as the monitor timer, written to both copies of
 		// the field.
-		uint num = Timer * 60;
-		*(int*)((byte*)e + 72) = (int)num;
-		*(int*)((byte*)e + 76) = (int)num;
+		uint seconds = Timer * 60;
+		*(int*)((byte*)e + 72) = (int)seconds;
+		*(int*)((byte*)e + 76) = (int)seconds;
 		return true;
 	}
 	public static unsafe uint PwrSchemeGetStandbyTimer(PwrScheme* e)
@@ -1773,15 +1773,15 @@ internal partial class Module {
 	public static unsafe bool PwrSchemeSetStandbyTimer(PwrScheme* e, uint Timer)
 	{
 		bool result;
-		uint num = Timer * 60;
+		uint seconds = Timer * 60;
 		// The timer is written only when suspend is allowed. It sets both copies of the idle
 		// timeout and both actions to 2, so the value read back by PwrSchemeGetStandbyTimer
 		// matches.
 		if (IsPwrSuspendAllowed() == 1)
 		{
-			*(int*)((byte*)e + 36) = (int)num;
+			*(int*)((byte*)e + 36) = (int)seconds;
 			*(int*)((byte*)e + 12) = 2;
-			*(int*)((byte*)e + 40) = (int)num;
+			*(int*)((byte*)e + 40) = (int)seconds;
 			*(int*)((byte*)e + 24) = 2;
 			result = true;
 		}
@@ -1814,10 +1814,10 @@ internal partial class Module {
 		{
 			if (Timer != 0)
 			{
-				uint num = Timer * 60;
-				*(int*)((byte*)e + 36) = (int)num;
+				uint seconds = Timer * 60;
+				*(int*)((byte*)e + 36) = (int)seconds;
 				*(int*)((byte*)e + 12) = 3;
-				*(int*)((byte*)e + 40) = (int)num;
+				*(int*)((byte*)e + 40) = (int)seconds;
 				*(int*)((byte*)e + 24) = 3;
 			}
 			hibernateTimeout = 0;
@@ -2207,20 +2207,20 @@ internal partial class Module {
 		}
 		// The length includes the terminating null, so the converted string ends with a null. Two
 		// bytes are allowed for each character.
-		int num = lstrlenW(psz) + 1;
-		int num2 = num * 2;
+		int nLength = lstrlenW(psz) + 1;
+		int nBytes = nLength * 2;
 		// Up to 128 bytes uses the inline buffer. Larger needs use malloc, and a failure raises
 		// E_OUTOFMEMORY.
-		if (num2 > 128)
+		if (nBytes > 128)
 		{
-			sbyte* buffer = (sbyte*)malloc((uint)num2);
+			sbyte* buffer = (sbyte*)malloc((uint)nBytes);
 			*(sbyte**)e = buffer;
 			if (null == buffer)
 			{
 				AtlThrow(-2147024882);
 			}
 		}
-		if (WideCharToMultiByte(nCodePage, 0, psz, num, *(sbyte**)e, num2, null, null) == 0)
+		if (WideCharToMultiByte(nCodePage, 0, psz, nLength, *(sbyte**)e, nBytes, null, null) == 0)
 		{
 			AtlThrowLastWin32();
 		}
