@@ -141,6 +141,9 @@ class Host : IDisposable
             Ui(() => Form.Close());
         if (UiThread != null)
             UiThread.Join(10000);
-        Directory.Delete(Dir, true);
+        // The module's monitor thread may still be writing the stand-in's defaults: try again.
+        for (int i = 0; ; i++)
+            try { Directory.Delete(Dir, true); break; }
+            catch (IOException) when (i < 20) { Thread.Sleep(100); }
     }
 }
